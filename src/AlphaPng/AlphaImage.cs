@@ -42,7 +42,8 @@ namespace AlphaPng
         {
             // A new factory is created for every load. Nothing here keeps it past the call that
             // created it.
-            return (IImagingFactory)(Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("327ABDA8-072B-11D3-9D7B-0000F81EF32E"))));
+            // Mono has no COM, so this is the stand-in for the device's factory.
+            return new Imaging.ImagingFactory();
         }
 
         private static IImage CreateIImageFromFile(string path)

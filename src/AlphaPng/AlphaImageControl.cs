@@ -44,7 +44,7 @@ namespace AlphaPng {
             set {
                 _imagePath = value;
                 string path;
-                path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+                path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 this.Image = AlphaImage.CreateFromFile(path + "\\" + value);
             }
         }

@@ -138,6 +138,26 @@ namespace AlphaPng
     }
 
     /// <summary>
+    /// IImagingFactory
+    /// </summary>
+    [ComVisible(true)]
+    [ComImport]
+    [Guid("327ABDA7-072B-11D3-9D7B-0000F81EF32E")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface IImagingFactory
+    {
+        /// <summary>
+        /// The two calls that AlphaImage makes: an image from a file, and from the first size bytes
+        /// of a buffer.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        UInt32 CreateImageFromFile([MarshalAs(UnmanagedType.LPWStr)] string filename, [Out] out IImage image);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        UInt32 CreateImageFromBuffer([MarshalAs(UnmanagedType.LPArray)] byte[] buffer, UInt32 size, BufferDisposalFlag disposalFlag, [Out] out IImage image);
+    }
+
+    /// <summary>
     /// IBitmapImage
     /// </summary>
     [ComVisible(true)]

@@ -478,7 +478,7 @@ namespace AppSettingsNS
 
 		public OptionList(System.Windows.Forms.Control parent, string relativeFileName)
 		{
-		    execPath_ = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+		    execPath_ = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 			orig_settings = new AppSettings();
 			orig_settings.ReadFromFile(execPath_ + relativeFileName);
 			settings = new AppSettings();
@@ -499,8 +499,8 @@ namespace AppSettingsNS
 			// Black is made transparent when the check image is drawn.
 			attrib.SetColorKey(Color.Black, Color.Black);
 
-		    if (Screen.PrimaryScreen.Bounds.Width==480) { truepng = new Bitmap(execPath_ + "\\gfx\\TrueVGA.png"); }
-            else { truepng = new Bitmap(execPath_ + "\\gfx\\True.png"); }
+		    if (Screen.PrimaryScreen.Bounds.Width==480) { truepng = new Bitmap((execPath_ + "\\gfx\\TrueVGA.png").Replace('\\', '/')); }
+            else { truepng = new Bitmap((execPath_ + "\\gfx\\True.png").Replace('\\', '/')); }
             
             Y_Offset = 0;
 			

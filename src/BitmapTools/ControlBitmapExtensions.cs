@@ -25,7 +25,7 @@ namespace BitmapTools
         /// <param name="xstep">The horizontal distance between sampling pixels</param>
         /// <param name="ystep">The vertical distance between sampling pixels</param>
         /// <returns>The average color for the region</returns>
-        public static Color GetAverageColor(Bitmap source, Rectangle rect, int xstep, int ystep)
+        public static Color GetAverageColor(this Bitmap source, Rectangle rect, int xstep, int ystep)
         {
             // Samples the region copied at its own size. The ystep/2 offset depends on the parity
             // of x, not on the column count: with xstep 2 every sampled x is even, so all columns
@@ -156,7 +156,7 @@ namespace BitmapTools
         /// <param name="Bitmap">The bitmap to darken.</param>
         /// <param name="PercentChange">The percent to darken the bitmap.</param>
         /// <returns>A temporary new darker bitmap because the original is read-only.</returns>
-        public static Bitmap Darken(Bitmap Bitmap, decimal PercentChange)
+        public static Bitmap Darken(this Bitmap Bitmap, decimal PercentChange)
         {
             // PercentChange 20 gives 80, a factor of 0.8; values above 100 give a negative factor
             // and AdjustBrightness throws.

@@ -38,7 +38,8 @@ namespace Filetools
 		public void Run()
 		{
 			System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo();
-			startInfo.FileName = _fullname;
+			startInfo.FileName = "xdg-open";
+			startInfo.Arguments = "\"" + _fullname + "\"";
 			if (this.Exists())
 			{
 

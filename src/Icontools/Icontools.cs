@@ -11,6 +11,7 @@ namespace Icontools
 		{
 		}
 
+		[StructLayout(LayoutKind.Sequential)]
 		private class BITMAPINFOHEADER
 		{
 			public uint biSize;
@@ -21,6 +22,8 @@ namespace Icontools
 			public uint biSizeImage;
 			public int biXPelsPerMeter;
 			public int biYPelsPerMeter;
+			public uint biClrUsed;
+			public uint biClrImportant;
 		}
 
 		[DllImport("coredll")]

@@ -356,9 +356,17 @@ namespace Scroller
                         {
                             // Any alignment other than TopLeft puts the icon in a square of side
                             // Height at the right end. Example: width 200, height 40 and a
-                            // 32-pixel icon give x = 160 + 4. This branch reads only m_iconBitmap
-                            // and always draws with TransAttrib, so it needs a bitmap icon.
-                            g.DrawImage(this.m_iconBitmap, new Rectangle(bounds.X + (bounds.Width - this.Bounds.Height) + (bounds.Height - m_iconBitmap.Width) / 2, bounds.Y + (bounds.Height - m_iconBitmap.Height) / 2, m_iconBitmap.Width, m_iconBitmap.Height), 0, 0, m_iconBitmap.Width, m_iconBitmap.Height, GraphicsUnit.Pixel, m_parent.TransAttrib);
+                            // 32-pixel icon give x = 160 + 4. An alpha icon is blended there, and
+                            // a bitmap is keyed as in the TopLeft branch.
+                            if (m_iconAlpha != null)
+                            {
+                                Point point = new Point(bounds.X + (bounds.Width - this.Bounds.Height) + (bounds.Height - m_iconAlpha.Size.Width) / 2, bounds.Y + (bounds.Height - m_iconAlpha.Size.Height) / 2);
+                                this.m_iconAlpha.Draw(g, new Rectangle(point.X, point.Y, point.X + m_iconAlpha.Size.Width, point.Y + m_iconAlpha.Size.Height));
+                            }
+                            else
+                            {
+                                g.DrawImage(this.m_iconBitmap, new Rectangle(bounds.X + (bounds.Width - this.Bounds.Height) + (bounds.Height - m_iconBitmap.Width) / 2, bounds.Y + (bounds.Height - m_iconBitmap.Height) / 2, m_iconBitmap.Width, m_iconBitmap.Height), 0, 0, m_iconBitmap.Width, m_iconBitmap.Height, GraphicsUnit.Pixel, m_pngtransattrib ?? m_parent.TransAttrib);
+                            }
                             // The text gets the width left of the icon square, inset by one pixel
                             // on the top and left.
                             Rectangle r0 = new Rectangle(bounds.X, bounds.Y, bounds.Width - bounds.Height, bounds.Height);

@@ -63,7 +63,7 @@ namespace Skins
         {
             // Skin bitmaps and the cache file are both resolved relative to the folder of the
             // executing assembly.
-            execPath_ = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            execPath_ = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             cachefile_ = execPath_ + cachefilename_;
         }
 
@@ -377,12 +377,12 @@ namespace Skins
                             // written as two digits, e.g. "#B05" for 5.
                             string kindofchange = bitmapname.Value.Substring(bitmapname.Value.IndexOf('#') + 1, bitmapname.Value.Length - bitmapname.Value.IndexOf('#') - 1);
                             if (kindofchange[0] == 'D')
-                                tmpbitmap = new Bitmap(ControlBitmapExtensions.Darken(new Bitmap(execPath_ + skinssubdir_ + "\\" + bitmappath), Int32.Parse(kindofchange.Substring(kindofchange.Length - 2))));
+                                tmpbitmap = new Bitmap(ControlBitmapExtensions.Darken(new Bitmap((execPath_ + skinssubdir_ + "\\" + bitmappath).Replace('\\', '/')), Int32.Parse(kindofchange.Substring(kindofchange.Length - 2))));
                             else if (kindofchange[0] == 'B')
-                                tmpbitmap = new Bitmap(ControlBitmapExtensions.Brighten(new Bitmap(execPath_ + skinssubdir_ + "\\" + bitmappath), Int32.Parse(kindofchange.Substring(kindofchange.Length - 2))));
+                                tmpbitmap = new Bitmap(ControlBitmapExtensions.Brighten(new Bitmap((execPath_ + skinssubdir_ + "\\" + bitmappath).Replace('\\', '/')), Int32.Parse(kindofchange.Substring(kindofchange.Length - 2))));
                         }
                         else
-                            tmpbitmap = new Bitmap(execPath_ + skinssubdir_ + "\\" + bitmapname.Value);
+                            tmpbitmap = new Bitmap((execPath_ + skinssubdir_ + "\\" + bitmapname.Value).Replace('\\', '/'));
 
                         bitmaps_.Add(bitmapname.Key, tmpbitmap);
                         if (cachechanged && usecache_)

@@ -225,12 +225,12 @@ namespace T_ContextMenuNS
                 max.Height *= 2;
                 this.Width = (int)max.Width;
                 this.Height = (int)(max.Height * MenuItems.Count) + 1;
-                if ( this.Height > parent.Height)
+                if ( this.Height > parent.ClientSize.Height)
                 {
                     scrollable = true;
                     // Rows that fit: a 320-high parent with 28-high rows gives 11 rows, two of
                     // which are arrows, leaving 9 items.
-                    this.showItemsAmount = parent.Height / (int)max.Height;
+                    this.showItemsAmount = parent.ClientSize.Height / (int)max.Height;
                     this.firstItemIndex = 0;
                     this.Height = (int) max.Height * showItemsAmount + 1;
                 }
@@ -244,9 +244,9 @@ namespace T_ContextMenuNS
             Point resLoc = this.Location;
             Point clicked = this.Location;
 
-            if (clicked.Y + this.Height > parent.Height)
+            if (clicked.Y + this.Height > parent.ClientSize.Height)
             {
-                resLoc.Y = parent.Height - this.Height;
+                resLoc.Y = parent.ClientSize.Height - this.Height;
             }
             if (resLoc.Y < 0)
             {
@@ -285,7 +285,7 @@ namespace T_ContextMenuNS
             this.clicked = false;
 
             this.CalculateDimensions(parent);
-            this.Location = new Point(parent.Right - this.Width, parent.Height - this.Height);
+            this.Location = new Point(parent.Right - this.Width, parent.ClientSize.Height - this.Height);
             this.Invalidate();
             m_parent.Controls.Add(this);
             this.Enabled = true;
@@ -301,13 +301,13 @@ namespace T_ContextMenuNS
 
             this.CalculateDimensions(parent);
             // Centred only when the menu fits both ways; otherwise placed at the bottom right.
-            if (parent.Width > this.Width && parent.Height > this.Height )
+            if (parent.Width > this.Width && parent.ClientSize.Height > this.Height )
             {
-                this.Location = new Point((parent.Width - this.Width) / 2, (parent.Height - this.Height) /2);
+                this.Location = new Point((parent.Width - this.Width) / 2, (parent.ClientSize.Height - this.Height) /2);
             }
             else
             {
-                this.Location = new Point(parent.Right - this.Width, parent.Height - this.Height);
+                this.Location = new Point(parent.Right - this.Width, parent.ClientSize.Height - this.Height);
             }
             this.Invalidate();
             m_parent.Controls.Add(this);

@@ -94,7 +94,7 @@ namespace TouchLaunch {
         /// that process.
         /// </summary>
         private void Donate(object sender, EventArgs e) {
-            var pStartInfo = new ProcessStartInfo("https://www.paypal.com/cgi-bin/webscr?cmd=_donations&business=YOUR_PAYPAL_BUTTON_ID&lc=GB&item_name=coding%20Aid&currency_code=EUR&bn=PP%2dDonationsBF%3abtn_donate_LG%2egif%3aNonHosted", "");
+            var pStartInfo = new ProcessStartInfo("xdg-open", "https://www.paypal.com/cgi-bin/webscr?cmd=_donations&business=YOUR_PAYPAL_BUTTON_ID&lc=GB&item_name=coding%20Aid&currency_code=EUR&bn=PP%2dDonationsBF%3abtn_donate_LG%2egif%3aNonHosted");
             var myProcess = new Process();
             myProcess.StartInfo = pStartInfo;
             myProcess.Start();
@@ -104,7 +104,7 @@ namespace TouchLaunch {
         /// Opens the update page the same way as Donate.
         /// </summary>
         private void GoToXdaDev(object sender, EventArgs e) {
-            var pStartInfo = new ProcessStartInfo("http://forum.xda-developers.com/archive/index.php/t-437773.html", "");
+            var pStartInfo = new ProcessStartInfo("xdg-open", "http://forum.xda-developers.com/archive/index.php/t-437773.html");
             var myProcess = new Process();
             myProcess.StartInfo = pStartInfo;
             myProcess.Start();

@@ -17,6 +17,7 @@ using AppSettingsNS;
 using Languages;
 using Filetools;
 using Icontools;
+using KListItem = Scroller.KListControl.KListItem;
 
 namespace TouchLaunch
 {
@@ -67,15 +68,15 @@ namespace TouchLaunch
         const string skinFilePattern = "*.xml";
 
         //Some paths
-        string execpath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-        string startPath = Environment.GetFolderPath(Environment.SpecialFolder.StartMenu);
+        string execpath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+        string startPath = Environment.GetFolderPath(Environment.SpecialFolder.StartMenu) != "" ? Environment.GetFolderPath(Environment.SpecialFolder.StartMenu) : @"\Windows\Start Menu";
         string customPath = "";
         /// <summary>
         /// settingsPath ends with a separator, but categoriesPath does not. writeCategories adds
         /// "\" itself, while ReplaceFolderView appends file names directly.
         /// </summary>
-        string settingsPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\settings\\";
-        string categoriesPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\categories";
+        string settingsPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\settings\\";
+        string categoriesPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\categories";
 
         //settings defaults
         string skinFile = "Dark.xml";
@@ -220,6 +221,8 @@ namespace TouchLaunch
             this.AutoScaleMode = AutoScaleMode.Dpi;
             this.BackColor = Color.DimGray;
             this.ClientSize = new Size(240, 268);
+            // No frame of its own, as on the device: the client area is the form less its menu bar.
+            this.FormBorderStyle = FormBorderStyle.None;
             this.Controls.Add(this.abcGridIndexer);
             this.Controls.Add(this.abcIndexer);
             this.Controls.Add(this.overlayIndexShow);
@@ -402,8 +405,8 @@ namespace TouchLaunch
             this.overlayIndexShow.AutoResize(true, 5 * Width / 240);
             this.Width = Screen.PrimaryScreen.Bounds.Width;
             this.Height = Screen.PrimaryScreen.WorkingArea.Height;
-            this.abcIndexer.Height = this.Height;
-            this.mainList.Height = this.Height;
+            this.abcIndexer.Height = this.ClientSize.Height;
+            this.mainList.Height = this.ClientSize.Height;
 
             Point resolution = new Point(this.Width, this.Height);
             bool useWidthHeight = skin.GetBoolean("UseRelativeDistants");
@@ -711,7 +714,7 @@ namespace TouchLaunch
                     // extracted, and all of them are written to the cache after the loop.
                     if (!check.Exists)
                     {
-                        check.Create();
+                        check.Create().Close();
                         cacheUpdated = true;
                         cacheempty = true;
                     }
@@ -920,7 +923,9 @@ namespace TouchLaunch
 
         private void abchover(object sender, MouseEventArgs e)
         {
-            if (!useAbcGrid)
+            // Mono sends a move without a button after the release; only a finger on the bar shows
+            // the letter.
+            if (!useAbcGrid && e.Button != MouseButtons.None)
             {
                 this.overlayIndexShow.Visible = true;
                 this.overlayIndexShow.BringToFront();
@@ -1144,9 +1149,9 @@ namespace TouchLaunch
             if (FoldeViewInWindows.Exists) { temp.SetBoolean("ReplaceFolderView", true); } else { temp.SetBoolean("ReplaceFolderView", false); }
             temp.WriteToFile(execpath + @"\settings.cfg", false);
             temp.Dispose();
-            SlaveDialog settingsForm = new SlaveDialog((IControlBackground)this);
+            SlaveDialog settingsForm = new SlaveDialog(this);
             OptionList settingsOptionlist = new OptionList(settingsForm, @"\settings.cfg");
-            settingsOptionlist.Size = settingsForm.Size;
+            settingsOptionlist.Size = settingsForm.ClientSize;
             settingsOptionlist.SelectedColor = this.mainList.SelectedItemBackColor;
             settingsOptionlist.LineColor = this.mainList.SeparatorColor;
             settingsForm.Controls.Add(settingsOptionlist);
@@ -1240,7 +1245,7 @@ namespace TouchLaunch
             // The help file is opened through its shell association, with no arguments.
             string filetest = execpath + @"\help\" + (((T_MenuItem)sender).Text);
             Process textViewer = new Process();
-            textViewer.StartInfo = new ProcessStartInfo(filetest, "");
+            textViewer.StartInfo = new ProcessStartInfo("xdg-open", "\"" + filetest + "\"");
             textViewer.Start();
 
         }

@@ -95,6 +95,10 @@ namespace TransparentObjects
         public SlaveDialog(Form parent)
         {
             parent_ = parent;
+            // Every form fills the screen on the device, without a frame of its own, so the dialog
+            // takes its parent's size.
+            this.FormBorderStyle = FormBorderStyle.None;
+            this.Size = parent.Size;
             this.Font = parent.Font;
             this.ForeColor = parent.ForeColor;
             this.BackColor = parent.BackColor;
