@@ -777,7 +777,7 @@ namespace TouchLaunch
                                 {
                                     if (myCache.Count != 0)
                                     {
-                                        if (myCache.ContainsKey(kvp.GetFullName()))
+                                        if (!myCache.ContainsKey(kvp.GetFullName()))
                                         {
                                             myCache.Add(kvp.GetFullName(), new Bitmap(newIcon));
                                             cacheUpdated = true;

@@ -121,6 +121,12 @@ namespace TouchLaunch.Tests
                 written[clock].SetPixel(16, 16, Color.Red);
                 written.WriteCacheToFile(cache);
                 Assert.Equal(Color.Red.ToArgb(), Scan()[0].Icon.GetPixel(16, 16).ToArgb());
+
+                string added = Shortcut("Mail.lnk");
+                Scan();
+                BitmapCache<string, Bitmap> updated = new BitmapCache<string, Bitmap>();
+                updated.ReadCacheFromFile(cache);
+                Assert.Contains(added, updated.Keys);
             }
         }
 
