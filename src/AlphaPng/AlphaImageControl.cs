@@ -37,6 +37,7 @@ namespace AlphaPng {
                 // through Parent_Paint.
                 this.Visible = false;
                 this.Refresh();
+                if (this.Parent != null) this.Parent.Invalidate();
             }
         }
         public string RelativeImageFilePath {
@@ -55,9 +56,20 @@ namespace AlphaPng {
                 this.Image = AlphaImage.CreateFromAssemblyResource(Assembly.GetExecutingAssembly(), _imageResource);
             }
         }
+        System.Windows.Forms.Control _parent;
         protected override void OnParentChanged(EventArgs e) {
             base.OnParentChanged(e);
-            // Runs whenever the parent changes, and the handlers attach to the new Parent.
+            // Runs whenever the parent changes: the handlers leave the old parent and attach to
+            // the new Parent, if there is one.
+            if (_parent != null) {
+                _parent.Paint -= new System.Windows.Forms.PaintEventHandler(Parent_Paint);
+                _parent.Click -= new System.EventHandler(Parent_Click);
+                _parent.MouseUp -= new System.Windows.Forms.MouseEventHandler(Parent_MouseUp);
+                _parent.MouseDown -= new System.Windows.Forms.MouseEventHandler(Parent_MouseDown);
+                _parent.MouseMove -= new System.Windows.Forms.MouseEventHandler(Parent_MouseMove);
+            }
+            _parent = this.Parent;
+            if (this.Parent == null) return;
             this.Parent.Paint += new System.Windows.Forms.PaintEventHandler(Parent_Paint);
             this.Parent.Click += new System.EventHandler(Parent_Click);
             this.Parent.MouseUp += new System.Windows.Forms.MouseEventHandler(Parent_MouseUp);

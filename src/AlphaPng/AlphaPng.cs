@@ -30,7 +30,7 @@ namespace AlphaPng
         PixelFormat32bppPARGB = 0x000E200B,
         PixelFormat48bppRGB = 0x0010300C,
         PixelFormat64bppARGB = 0x0034400D,
-        PixelFormat64bppPARGB = 0x001C400F,
+        PixelFormat64bppPARGB = 0x001C400E,
         PixelFormatMax = 0x0000000F
     }
 

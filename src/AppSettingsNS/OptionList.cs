@@ -251,8 +251,8 @@ namespace AppSettingsNS
 				    menu.SelectionColor = m_parent.SelectedColor;
 				    menu.BorderColor = m_parent.LineColor;
 				    // Shown relative to the parent control, at the row's on-screen Y, which is its
-				    // list Y minus the scroll offset.
-				    menu.Show(m_parent.Parent, new Point(m_bounds.Width/2,m_bounds.Y - m_parent.Y_Offset));
+				    // list Y minus the scroll offset plus the list's own place in the parent.
+				    menu.Show(m_parent.Parent, new Point(m_parent.Left + m_bounds.Width/2,m_parent.Top + m_bounds.Y - m_parent.Y_Offset));
 				}
 				m_parent.Invalidate();
 			}
@@ -342,12 +342,14 @@ namespace AppSettingsNS
 						// lines. For example, a 240-pixel row has a limit of 180.
 						if(size.Width > m_bounds.Width - m_bounds.Width/4)
 						{
-							int i =0;
+							// With no space to break at, the whole text stays on the first line and
+							// the second line is empty.
+							int i = text_.Length - 1;
 
 							string tempStr  = text_;
-							// Drops trailing words until the first part fits. The second line then
-							// draws the text from i+1 onward.
-							while(g.MeasureString(tempStr, m_parent.Font).Width > m_bounds.Width - m_bounds.Width/4)
+							// Drops trailing words until the first part fits or no space is left in
+							// it. The second line then draws the text from i+1 onward.
+							while(g.MeasureString(tempStr, m_parent.Font).Width > m_bounds.Width - m_bounds.Width/4 && tempStr.LastIndexOf(' ') >= 0)
 							{
 								i = tempStr.LastIndexOf(' ');
 								tempStr = tempStr.Substring(0,i);
@@ -540,7 +542,8 @@ namespace AppSettingsNS
 			m_backBufferBitmap.Dispose();
 			m_backBuffer=null;
 			m_backBufferBitmap=null;
-			orig_settings.Dispose();
+			foreach(Settingitem item in items) item.Dispose();
+			settings.Dispose();
 			settings = null;
 			orig_settings.Dispose();
 			truepng.Dispose();
@@ -594,6 +597,7 @@ namespace AppSettingsNS
 		/// </summary>
 		public void MakeAll()
 		{
+			foreach(Settingitem item in items) item.Dispose();
 			items.Clear(); 
 			shown_items.Clear();
 			int off = 0;
@@ -649,15 +653,15 @@ namespace AppSettingsNS
 					}
 				}
 		    }
-			// Clamps the scroll offset: zero when everything fits, otherwise so the view does not
-			// run past the end.
-			if(Height > items.Count*SettingItemHeight)
+			// Clamps the scroll offset: zero when the shown rows fit, otherwise so the view does
+			// not run past the last shown row.
+			if(Height > shown_items.Count*SettingItemHeight)
 			{
 				Y_Offset = 0;
 			}
-			else if(Y_Offset + Height > items.Count*SettingItemHeight)
+			else if(Y_Offset + Height > shown_items.Count*SettingItemHeight)
 			{
-				Y_Offset = items.Count*SettingItemHeight - Height;
+				Y_Offset = shown_items.Count*SettingItemHeight - Height;
 			}
 		}
 		private void CleanupBackBuffer()
@@ -771,8 +775,8 @@ namespace AppSettingsNS
 				}
 				m_mousePrev = p;
 				
-				// Scrolls only when the content is taller than the control.
-				if(Height<items.Count*SettingItemHeight)
+				// Scrolls only when the shown rows are taller than the control.
+				if(Height<shown_items.Count*SettingItemHeight)
 				{
 					Y_Offset+= deltaY;
 					
@@ -780,9 +784,9 @@ namespace AppSettingsNS
 					{
 						Y_Offset = 0;
 					} 
-					else if(Y_Offset>items.Count*SettingItemHeight - Height)
+					else if(Y_Offset>shown_items.Count*SettingItemHeight - Height)
 					{
-						Y_Offset= items.Count*SettingItemHeight - Height;
+						Y_Offset= shown_items.Count*SettingItemHeight - Height;
 					}
 				}
 				Invalidate();

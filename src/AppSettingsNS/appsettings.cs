@@ -69,105 +69,109 @@ namespace AppSettingsNS
             {
                 throw (new Exception("Error opening file: " + fileName));   
             }
-            int linecounter = 0;
-            Exception exception = new Exception("Error reading " + fileName + " at line " + linecounter.ToString() + ".");
-
-            // make sure the list is empty
-            if (settings_ != null)
-                settings_.Clear();
-            settings_ = new List<Setting>();
-            // The typed tables are not cleared before reading, and they use Add. A key that is
-            // already present, from a repeated line or a second read into the same instance,
-            // throws and is reported as a read error.
-            while (!sr.EndOfStream)
+            using (sr)
             {
-                linecounter++;
-                string sLine = sr.ReadLine();
-                if (sLine == null)
-                    throw exception;
-                // Skip empty lines
-                if (sLine.Length == 0)
-                    continue;
-                // Only a '#' in the first column marks a comment; a '#' after leading spaces does
-                // not.
-                if (sLine[0] == '#')
-                    // Skip comment lines
-                    continue;
-                try
+                int linecounter = 0;
+                Exception exception = new Exception("Error reading " + fileName + " at line " + linecounter.ToString() + ".");
+
+                // make sure the list is empty
+                if (settings_ != null)
+                    settings_.Clear();
+                settings_ = new List<Setting>();
+                // The typed tables are not cleared before reading, and they use Add. A key that is
+                // already present, from a repeated line or a second read into the same instance,
+                // throws and is reported as a read error.
+                while (!sr.EndOfStream)
                 {
-                    int begin = 0;
-                    // The key ends at the first ':'. A line with no ':' or no '(' gives IndexOf
-                    // -1, so Substring throws and the catch below reports a read error.
-                    int end = sLine.IndexOf(keyseparator);
-                    string key = sLine.Substring(begin, end - begin);
-                    begin = end + 1;
-
-                    end = sLine.IndexOf(valuebegin);
-                    string type = sLine.Substring(begin, end - begin);
-                    begin = end + 1;
-
-                    // The value ends at the first ')' on the line, so a value can never contain
-                    // ')'. A string containing one is cut short on the next read.
-                    end = sLine.IndexOf(valuend);
-                    string str = sLine.Substring(begin, end - begin);
-                    string rest = "";
-                    // Everything after ')' is kept verbatim, so trailing comments survive a
-                    // rewrite through WholeLine.
-                    if (sLine.Length > end + 1)
-                        rest = sLine.Substring(end + 1, sLine.Length - end - 1);
-                    // The line is recorded whatever its type. Unknown types get no typed entry and
-                    // are written back unchanged.
-                    settings_.Add(new Setting(key, type, str, rest));
-
-                    if (type == IntS)
-                        integers_.Add(key, int.Parse(str));
-                    else if (type == BoolS)
-                        booleans_.Add(key, bool.Parse(str));
-                    else if (type == StringS)
-                        strings_.Add(key, str);
-                    else if (type == "FoldedSeparator")
-                        strings_.Add(key, str);
-                    else if (type == PointS)
+                    linecounter++;
+                    exception = new Exception("Error reading " + fileName + " at line " + linecounter.ToString() + ".");
+                    string sLine = sr.ReadLine();
+                    if (sLine == null)
+                        throw exception;
+                    // Skip empty lines
+                    if (sLine.Length == 0)
+                        continue;
+                    // Only a '#' in the first column marks a comment; a '#' after leading spaces does
+                    // not.
+                    if (sLine[0] == '#')
+                        // Skip comment lines
+                        continue;
+                    try
                     {
-                        List<string> parsed = parseElementsFromString(str, valueseparator);
-                        // A point needs at least "x,y". Extra elements are ignored, and fewer
-                        // makes the indexer throw.
-                        points_.Add(key, new SD.Point(int.Parse(parsed[0]), int.Parse(parsed[1])));
+                        int begin = 0;
+                        // The key ends at the first ':'. A line with no ':' or no '(' gives IndexOf
+                        // -1, so Substring throws and the catch below reports a read error.
+                        int end = sLine.IndexOf(keyseparator);
+                        string key = sLine.Substring(begin, end - begin);
+                        begin = end + 1;
+
+                        end = sLine.IndexOf(valuebegin);
+                        string type = sLine.Substring(begin, end - begin);
+                        begin = end + 1;
+
+                        // The value ends at the first ')' on the line, so a value can never contain
+                        // ')'. A string containing one is cut short on the next read.
+                        end = sLine.IndexOf(valuend);
+                        string str = sLine.Substring(begin, end - begin);
+                        string rest = "";
+                        // Everything after ')' is kept verbatim, so trailing comments survive a
+                        // rewrite through WholeLine.
+                        if (sLine.Length > end + 1)
+                            rest = sLine.Substring(end + 1, sLine.Length - end - 1);
+                        // The line is recorded whatever its type. Unknown types get no typed entry and
+                        // are written back unchanged.
+                        settings_.Add(new Setting(key, type, str, rest));
+
+                        if (type == IntS)
+                            integers_.Add(key, int.Parse(str));
+                        else if (type == BoolS)
+                            booleans_.Add(key, bool.Parse(str));
+                        else if (type == StringS)
+                            strings_.Add(key, str);
+                        else if (type == "FoldedSeparator")
+                            strings_.Add(key, str);
+                        else if (type == PointS)
+                        {
+                            List<string> parsed = parseElementsFromString(str, valueseparator);
+                            // A point needs at least "x,y". Extra elements are ignored, and fewer
+                            // makes the indexer throw.
+                            points_.Add(key, new SD.Point(int.Parse(parsed[0]), int.Parse(parsed[1])));
+                        }
+                        else if (type == FontS)
+                        {
+                            List<string> parsed = parseElementsFromString(str, valueseparator);
+
+                            // Fonts are "family,size,style", e.g. "Arial,12,Bold". The style is
+                            // matched case-insensitively. Because ',' also splits the value, only one
+                            // style name fits in the third element.
+                            fonts_.Add(key, new SD.Font(parsed[0], float.Parse(parsed[1]),
+                                      (SD.FontStyle)Enum.Parse(typeof(SD.FontStyle), parsed[2], true)));
+                        }
+
+                        else if (type == ColorS)
+                        {
+                            List<string> parsed = parseElementsFromString(str, valueseparator);
+                            // Colours are "r,g,b", each 0 to 255, and alpha is always opaque. An
+                            // out-of-range part makes FromArgb throw.
+                            colors_.Add(key, SD.Color.FromArgb(int.Parse(parsed[0]), int.Parse(parsed[1]), int.Parse(parsed[2])));
+                        }
+                        else if (type == BitmapS)
+                            bitmapnames_.Add(key, str);
+                        else if (type == StringListS)
+                        {
+                            // Empty elements in the middle are kept, and a trailing one is dropped:
+                            // "a,,b" gives [a, "", b], "a," gives [a], and "" gives an empty list.
+                            List<string> parsed = parseElementsFromString(str, valueseparator);
+                            stringlists_.Add(key, parsed);
+                        }
                     }
-                    else if (type == FontS)
+                    catch
                     {
-                        List<string> parsed = parseElementsFromString(str, valueseparator);
-
-                        // Fonts are "family,size,style", e.g. "Arial,12,Bold". The style is
-                        // matched case-insensitively. Because ',' also splits the value, only one
-                        // style name fits in the third element.
-                        fonts_.Add(key, new SD.Font(parsed[0], float.Parse(parsed[1]),
-                                  (SD.FontStyle)Enum.Parse(typeof(SD.FontStyle), parsed[2], true)));
-                    }
-
-                    else if (type == ColorS)
-                    {
-                        List<string> parsed = parseElementsFromString(str, valueseparator);
-                        // Colours are "r,g,b", each 0 to 255, and alpha is always opaque. An
-                        // out-of-range part makes FromArgb throw.
-                        colors_.Add(key, SD.Color.FromArgb(int.Parse(parsed[0]), int.Parse(parsed[1]), int.Parse(parsed[2])));
-                    }
-                    else if (type == BitmapS)
-                        bitmapnames_.Add(key, str);
-                    else if (type == StringListS)
-                    {
-                        // Empty elements in the middle are kept, and a trailing one is dropped:
-                        // "a,,b" gives [a, "", b], "a," gives [a], and "" gives an empty list.
-                        List<string> parsed = parseElementsFromString(str, valueseparator);
-                        stringlists_.Add(key, parsed);
+                        throw (exception);
                     }
                 }
-                catch
-                {
-                    throw (exception);
-                }
+                sr.Close();
             }
-            sr.Close();
         }
 
         /// <summary>
@@ -192,36 +196,39 @@ namespace AppSettingsNS
             {
                 throw (new Exception("Error writing file: " + fileName));
             }
-            int linecounter = 0;
-            Exception exception = new Exception("Error writing " + fileName + " at line " + linecounter.ToString() + ".");
-
-            // make sure the settings contain updatd values, as defined in the XXXs_ List
-            foreach (Setting i_set in settings_)
+            using (sw)
             {
-                if (i_set.Type == IntS) i_set.Value = integers_[i_set.Key].ToString();
-                else if (i_set.Type == BoolS) i_set.Value = booleans_[i_set.Key].ToString();
-                else if (i_set.Type == StringS) i_set.Value = strings_[i_set.Key];
-                else if (i_set.Type == "FoldedSeparator") ;
-                else if (i_set.Type == PointS) i_set.Value = points_[i_set.Key].X.ToString() + valueseparator + points_[i_set.Key].Y.ToString();
-                else if (i_set.Type == FontS) i_set.Value = fonts_[i_set.Key].ToString();
-                else if (i_set.Type == ColorS) i_set.Value = colors_[i_set.Key].ToString();
-                else if (i_set.Type == BitmapS) ;
-                else if (i_set.Type == StringListS)
+                int linecounter = 0;
+                Exception exception = new Exception("Error writing " + fileName + " at line " + linecounter.ToString() + ".");
+
+                // make sure the settings contain updatd values, as defined in the XXXs_ List
+                foreach (Setting i_set in settings_)
                 {
-                    // Joins the elements with the separator and drops the last one added: [a, b]
-                    // gives "a,b". [a, ""] gives "a", which reads back as [a].
-                    i_set.Value = "";
-                    foreach(string str in stringlists_[i_set.Key])
-                        i_set.Value = i_set.Value + str + valueseparator;
-                    if (i_set.Value.Length > 0)
-                        i_set.Value = i_set.Value.Substring(0, i_set.Value.Length - 1);
+                    if (i_set.Type == IntS) i_set.Value = integers_[i_set.Key].ToString();
+                    else if (i_set.Type == BoolS) i_set.Value = booleans_[i_set.Key].ToString();
+                    else if (i_set.Type == StringS) i_set.Value = strings_[i_set.Key];
+                    else if (i_set.Type == "FoldedSeparator") ;
+                    else if (i_set.Type == PointS) i_set.Value = points_[i_set.Key].X.ToString() + valueseparator + points_[i_set.Key].Y.ToString();
+                    else if (i_set.Type == FontS) i_set.Value = fonts_[i_set.Key].Name + valueseparator + fonts_[i_set.Key].Size.ToString() + valueseparator + fonts_[i_set.Key].Style.ToString();
+                    else if (i_set.Type == ColorS) i_set.Value = colors_[i_set.Key].R.ToString() + valueseparator + colors_[i_set.Key].G.ToString() + valueseparator + colors_[i_set.Key].B.ToString();
+                    else if (i_set.Type == BitmapS) ;
+                    else if (i_set.Type == StringListS)
+                    {
+                        // Joins the elements with the separator and drops the last one added: [a, b]
+                        // gives "a,b". [a, ""] gives "a", which reads back as [a].
+                        i_set.Value = "";
+                        foreach(string str in stringlists_[i_set.Key])
+                            i_set.Value = i_set.Value + str + valueseparator;
+                        if (i_set.Value.Length > 0)
+                            i_set.Value = i_set.Value.Substring(0, i_set.Value.Length - 1);
+                    }
+                    // The value sits between '(' and ')', so a value containing ')' is cut at that
+                    // point when read back.
+                    sw.WriteLine(i_set.WholeLine);
                 }
-                // The value sits between '(' and ')', so a value containing ')' is cut at that
-                // point when read back.
-                sw.WriteLine(i_set.WholeLine);
+                sw.Flush();
+                sw.Close();
             }
-            sw.Flush();
-            sw.Close();
         }
 
         /// <summary>
@@ -240,8 +247,8 @@ namespace AppSettingsNS
                 else if (i_set.Type == StringS) i_set.Value = strings_[i_set.Key];
                 else if (i_set.Type == "FoldedSeparator") ;
                 else if (i_set.Type == PointS) i_set.Value = points_[i_set.Key].X.ToString() + valueseparator + points_[i_set.Key].Y.ToString();
-                else if (i_set.Type == FontS) i_set.Value = fonts_[i_set.Key].ToString();
-                else if (i_set.Type == ColorS) i_set.Value = colors_[i_set.Key].ToString();
+                else if (i_set.Type == FontS) i_set.Value = fonts_[i_set.Key].Name + valueseparator + fonts_[i_set.Key].Size.ToString() + valueseparator + fonts_[i_set.Key].Style.ToString();
+                else if (i_set.Type == ColorS) i_set.Value = colors_[i_set.Key].R.ToString() + valueseparator + colors_[i_set.Key].G.ToString() + valueseparator + colors_[i_set.Key].B.ToString();
                 else if (i_set.Type == BitmapS) ;
                 else if (i_set.Type == StringListS)
                 {

@@ -56,7 +56,11 @@ namespace BitmapTools
                         byte[] bitdata = new byte[elementlength];
                         f.Read(bitdata, 0, elementlength);
                         MemoryStream ms = new MemoryStream(bitdata);
-                        Bitmap tmpbitmap = new Bitmap(ms);
+                        // A bitmap needs its stream for as long as it lives, so the cache keeps a
+                        // copy and the stream can be closed below.
+                        Bitmap tmpbitmap;
+                        using (Bitmap decoded = new Bitmap(ms))
+                            tmpbitmap = new Bitmap(decoded);
 
                         Add(bitmapname, tmpbitmap);
 

@@ -29,9 +29,9 @@ namespace BitmapTools
         {
             // Samples the region copied at its own size. The ystep/2 offset depends on the parity
             // of x, not on the column count: with xstep 2 every sampled x is even, so all columns
-            // start at ystep/2. Both steps must be positive, and if nothing is sampled, e.g.
-            // height 1 with ystep 2 and only even x, the division below throws
-            // DivideByZeroException.
+            // start at ystep/2. A region no taller than that offset, e.g. height 1 with ystep 2,
+            // is sampled from its top row instead, so every column gives at least one sample. Both
+            // steps must be positive.
             Bitmap img = new Bitmap(rect.Width, rect.Height);
             using (Graphics g = Graphics.FromImage(img))
                 g.DrawImage(source, new Rectangle(0, 0, img.Width, img.Height), rect, GraphicsUnit.Pixel);
@@ -43,7 +43,7 @@ namespace BitmapTools
             for (int x = 0; x < img.Width; x += xstep)
             {
                 int ypos = 0;
-                if (x % 2 == 0)
+                if (x % 2 == 0 && ystep / 2 < img.Height)
                     ypos = ystep / 2;
 
                 for (; ypos < img.Height; ypos += ystep)
@@ -51,6 +51,7 @@ namespace BitmapTools
                     col.Add(img.GetPixel(x, ypos));
                 }
             }
+            img.Dispose();
 
 
             //calculcate average rgb
@@ -102,34 +103,45 @@ namespace BitmapTools
             BitmapData Lock = Adjusted.LockBits(Size,
             System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
 
-            unsafe //This keyword is required when messing with pointers
+            try
             {
-                int Pixel = 0;
-                //This stores the current pixel being operated on, by using the PixelData structure to represent
-                //each pixel the adjustment is much easier
-                byte* PixelPointer = (byte*)Lock.Scan0.ToPointer();
-                //Pixelformat 24bppRgb means 3 bytes per pixel, each line is padded to a multiple of 4 bytes.
-                int NewWidth = Size.Width * 3;
-
-                // Width 5 gives 15 bytes per row, padded to 16; width 4 gives 12 and needs no
-                // padding.
-                if (NewWidth % 4 != 0)
-                    NewWidth += 4 - (NewWidth % 4); //Fix stride
-
-                // The last start index is the total byte count minus 3, keeping the three-byte
-                // access inside the locked buffer. Math.Round on decimal rounds halves to even: 3
-                // × 1.5 = 4.5 gives 4, 5 × 1.5 = 7.5 gives 8. Results above 255 clamp, e.g. 230 ×
-                // 1.2 = 276 gives 255, and a negative multiplier makes the byte cast throw
-                // OverflowException.
-                for (Pixel = 0; Pixel <= NewWidth * Size.Height - 3; Pixel += 3)
+                unsafe //This keyword is required when messing with pointers
                 {
-                    //This cast just makes for clearer code
-                    PixelData* Data = (PixelData*)(PixelPointer + Pixel);
-                    //Multiply the Percent and clamp with a min of 0 and max of 255, then set.
-                    (*Data).Red = (byte)Math.Round(Math.Min((decimal)(*Data).Red * Percent, 255));
-                    (*Data).Green = (byte)Math.Round(Math.Min((decimal)(*Data).Green * Percent, 255));
-                    (*Data).Blue = (byte)Math.Round(Math.Min((decimal)(*Data).Blue * Percent, 255));
+                    int Pixel = 0;
+                    //This stores the current pixel being operated on, by using the PixelData structure to represent
+                    //each pixel the adjustment is much easier
+                    byte* PixelPointer = (byte*)Lock.Scan0.ToPointer();
+                    //Pixelformat 24bppRgb means 3 bytes per pixel, each line is padded to a multiple of 4 bytes.
+                    int NewWidth = Size.Width * 3;
+
+                    // Width 5 gives 15 bytes per row, padded to 16; width 4 gives 12 and needs no
+                    // padding.
+                    if (NewWidth % 4 != 0)
+                        NewWidth += 4 - (NewWidth % 4); //Fix stride
+
+                    // The last start index is the total byte count minus 3, keeping the three-byte
+                    // access inside the locked buffer. Math.Round on decimal rounds halves to even: 3
+                    // × 1.5 = 4.5 gives 4, 5 × 1.5 = 7.5 gives 8. Results above 255 clamp, e.g. 230 ×
+                    // 1.2 = 276 gives 255, and a negative multiplier makes the byte cast throw
+                    // OverflowException.
+                    for (Pixel = 0; Pixel <= NewWidth * Size.Height - 3; Pixel += 3)
+                    {
+                        //This cast just makes for clearer code
+                        PixelData* Data = (PixelData*)(PixelPointer + Pixel);
+                        //Multiply the Percent and clamp with a min of 0 and max of 255, then set.
+                        (*Data).Red = (byte)Math.Round(Math.Min((decimal)(*Data).Red * Percent, 255));
+                        (*Data).Green = (byte)Math.Round(Math.Min((decimal)(*Data).Green * Percent, 255));
+                        (*Data).Blue = (byte)Math.Round(Math.Min((decimal)(*Data).Blue * Percent, 255));
+                    }
                 }
+            }
+            catch
+            {
+                // A percent that drives a channel out of range throws here; the bits are released and
+                // the clone is dropped before the exception goes on.
+                Adjusted.UnlockBits(Lock);
+                Adjusted.Dispose();
+                throw;
             }
             //The pixel data is no longer needed, releases the bitmaps data to normal control
             Adjusted.UnlockBits(Lock);

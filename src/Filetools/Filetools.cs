@@ -93,7 +93,9 @@ namespace Filetools
 			}
 			foreach (System.IO.FileInfo file in FILEs)
 			{
-				Add(new MyFileInfo(file.Name, file.FullName));
+				// Names are matched as Exclude does: the whole file name, case-sensitive.
+				if (!excludes.Contains(file.Name))
+					Add(new MyFileInfo(file.Name, file.FullName));
 			}
 		}
 

@@ -298,6 +298,7 @@ namespace Icontools
 					}
 					gfx.DrawIcon(icon, 0, 0);
 				}
+				icon.Dispose();
 				return bitmap;
 			}
 
@@ -325,6 +326,7 @@ namespace Icontools
 					}
 					gfx.DrawIcon(icon, 0, 0);
 				}
+				icon.Dispose();
 				return bitmap;
 			}
 
@@ -352,6 +354,7 @@ namespace Icontools
 					// larger than the image gets a negative offset and is cropped.
 					gfx.DrawIcon(icon, (width - icon.Width) / 2, (height - icon.Height) / 2);
 				}
+				icon.Dispose();
 				return bitmap;
 			}
 			return null;

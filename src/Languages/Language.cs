@@ -39,36 +39,39 @@ namespace Languages
             {
                 throw new Exception("Error opening file: " + fileName);
             }
-            int linenumber = 0;
-            SortedList<string, string> lang = new SortedList<string, string>();
-            while (!file.EndOfStream)
+            using (file)
             {
-                linenumber++;
-                String line = file.ReadLine();
-                if (line == null)
-                    throw new Exception("Error reading " + fileName + " at line " + linenumber.ToString() + ".");
-                //Recognize comments and skip them, so do empty lines.
-                if (line.Length == 0 || line[0] == '#')
-                    continue;
-                try
+                int linenumber = 0;
+                SortedList<string, string> lang = new SortedList<string, string>();
+                while (!file.EndOfStream)
                 {
-                    int start = 0;
-                    // Splits at the first ':' only, so "Exit:Quit: now" gives key "Exit" and value
-                    // "Quit: now", untrimmed. A line without ':' or a repeated key throws and is
-                    // reported with its 1-based line number.
-                    int end = line.IndexOf(keyseparator);
-                    String key = line.Substring(start, end - start);
-                    start = end + 1;
-                    String value = line.Substring(start);
-                    lang.Add(key, value);
+                    linenumber++;
+                    String line = file.ReadLine();
+                    if (line == null)
+                        throw new Exception("Error reading " + fileName + " at line " + linenumber.ToString() + ".");
+                    //Recognize comments and skip them, so do empty lines.
+                    if (line.Length == 0 || line[0] == '#')
+                        continue;
+                    try
+                    {
+                        int start = 0;
+                        // Splits at the first ':' only, so "Exit:Quit: now" gives key "Exit" and value
+                        // "Quit: now", untrimmed. A line without ':' or a repeated key throws and is
+                        // reported with its 1-based line number.
+                        int end = line.IndexOf(keyseparator);
+                        String key = line.Substring(start, end - start);
+                        start = end + 1;
+                        String value = line.Substring(start);
+                        lang.Add(key, value);
+                    }
+                    catch
+                    {
+                        throw new Exception("Error reading " + fileName + " at line " + linenumber.ToString() + ".");
+                    }
                 }
-                catch
-                {
-                    throw new Exception("Error reading " + fileName + " at line " + linenumber.ToString() + ".");
-                }
+                file.Close();
+                return lang;
             }
-            file.Close();
-            return lang;
         }
     }
 }

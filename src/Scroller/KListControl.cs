@@ -269,11 +269,10 @@ namespace Scroller
 
 
 
-                // && binds tighter than ||, so an alpha icon is drawn even when ShowIcons is
-                // false.
-                if (m_parent.ShowIcons && m_iconBitmap != null || m_iconAlpha != null)
+                // With ShowIcons off, neither kind of icon is drawn.
+                if (m_parent.ShowIcons && (m_iconBitmap != null || m_iconAlpha != null))
                 {
-                    // iconRender draws nothing, not even the icon, when the text is null or empty.
+                    // iconRender draws the icon also when the text is null or empty.
                     iconRender(g, bounds);
                 }
                 else if (!string.IsNullOrEmpty(m_text))
@@ -319,7 +318,8 @@ namespace Scroller
 
             void iconRender(Graphics g, Rectangle bounds)
             {
-                if (!string.IsNullOrEmpty(m_text))
+                // Render calls this only for an item with an icon; empty text draws nothing.
+                if (m_iconBitmap != null || m_iconAlpha != null)
                 {
                     using (SolidBrush drawbrush = new SolidBrush(this.m_parent.ForeColor))
                     {

@@ -110,165 +110,168 @@ namespace Skins
                 throw (new Exception("Error opening skinfile: " + skinFileName));
             }
 
-            int linenumber = 1;
-            Exception ex = new Exception("Error reading " + skinFileName + " at line " + linenumber.ToString() + ".");
-            //Read file lines
-            file.ReadLine();
-            linenumber++;
-            ex = new Exception("Error reading " + skinFileName + " at line " + linenumber.ToString() + ".");
-            String resolutionLine = file.ReadLine();
-            // 23 is the length of the marker; a second line shorter than that throws
-            // ArgumentOutOfRangeException here instead of ex.
-            if (resolutionLine.Substring(0, 23) != ">SUPPORTED_RESOLUTIONS:")
-                throw ex;
-            // Look for supported resolutions
-            String currentResolution = resWitdh.ToString() + "x" + resHeight.ToString();
-            String resolutions = resolutionLine.Substring(23, resolutionLine.Length - 23);
-            List<string> resList = parseElementsFromString(resolutions, valueseparator);
-            // resFound stays true when the resolution is not in the list, and true leads to the
-            // throw below.
-            bool resFound = true;
-            foreach (String res in resList)
+            using (file)
             {
-                if (res == currentResolution)
-                {
-                    resFound = false;
-                    break;
-                }
-            }
-            // The header test runs before the end-of-stream test, so a matching header on the
-            // file's last line still counts as not found.
-            while (("@begin" + currentResolution != file.ReadLine()) && !file.EndOfStream)
+                int linenumber = 1;
+                Exception ex = new Exception("Error reading " + skinFileName + " at line " + linenumber.ToString() + ".");
+                //Read file lines
+                file.ReadLine();
                 linenumber++;
-            if (resFound || file.EndOfStream)
-                throw (new Exception("Chosen skin doesn't support your screen."));
-            linenumber++;
-            {
-                String line;
-                int start;
-                int end;
-                string key;
-                string valuetype;
-                string value;
-                while (!file.EndOfStream)
+                ex = new Exception("Error reading " + skinFileName + " at line " + linenumber.ToString() + ".");
+                String resolutionLine = file.ReadLine();
+                // 23 is the length of the marker; a second line shorter than that throws
+                // ArgumentOutOfRangeException here instead of ex.
+                if (resolutionLine.Substring(0, 23) != ">SUPPORTED_RESOLUTIONS:")
+                    throw ex;
+                // Look for supported resolutions
+                String currentResolution = resWitdh.ToString() + "x" + resHeight.ToString();
+                String resolutions = resolutionLine.Substring(23, resolutionLine.Length - 23);
+                List<string> resList = parseElementsFromString(resolutions, valueseparator);
+                // resFound stays true when the resolution is not in the list, and true leads to the
+                // throw below.
+                bool resFound = true;
+                foreach (String res in resList)
                 {
-                    // linenumber counts physical lines so error messages point at the offending
-                    // line.
-                    linenumber++;
-                    ex = new Exception("Error reading " + skinFileName + " at line " + linenumber.ToString() + ".");
-                    line = file.ReadLine();
-                    if (line == null)
-                        throw (ex);
-                    //Recognize comments and skip them, so do empty lines.
-                    if (line.Length == 0 || line[0] == '#')
-                        continue;
-                    // Inside a block any other line starting with '@' is ignored, including
-                    // another @begin.
-                    if (line != "@end" && line[0] == '@')
-                        continue;
-                    // Reaching @end moves on to the next block for the same resolution; the method
-                    // returns when no further block exists.
-                    if (line == "@end")
+                    if (res == currentResolution)
                     {
-                        linenumber++;
-                        while (("@begin" + currentResolution != file.ReadLine()) && !file.EndOfStream)
-                            linenumber++;
-                        if (file.EndOfStream)
-                            return;
-                        linenumber++;
-                        continue;
-                    }
-                    try
-                    {
-                        // Each field ends at the first occurrence of its delimiter, so keys cannot
-                        // contain ':' and values end at the first ')'. A missing delimiter makes
-                        // IndexOf return -1, Substring throws, and the catch below reports the
-                        // line number.
-                        start = 0;
-                        end = line.IndexOf(keyseparator);
-                        key = line.Substring(start, end - start);
-                        start = end + 1;
-                        end = line.IndexOf(valuebegin);
-                        valuetype = line.Substring(start, end - start);
-                        start = end + 1;
-                        end = line.IndexOf(valuend);
-                        value = line.Substring(start, end - start);
-                        //Read out the type of value and parse it.
-                        if (valuetype == "Int")
-                        {
-                            // Add throws on a key already present in the same list, also one from
-                            // an earlier block, and that is reported as a read error for this
-                            // line.
-                            integers_.Add(key, Int32.Parse(value));
-                            continue;
-                        }
-                        if (valuetype == "Bool")
-                        {
-                            booleans_.Add(key, Boolean.Parse(value));
-                            continue;
-                        }
-                        if (valuetype == "String")
-                        {
-                            strings_.Add(key, value);
-                            continue;
-                        }
-                        if (valuetype == "Point")
-                        {
-                            List<string> tokenlist = parseElementsFromString(value, valueseparator);
-                            // Tokens beyond the second are ignored; fewer than two throw.
-                            points_.Add(key, new Point(Int32.Parse(tokenlist[0]), Int32.Parse(tokenlist[1])));
-                            continue;
-                        }
-                        if (valuetype == "Font")
-                        {
-                            List<string> tokenlist = parseElementsFromString(value, valueseparator);
-                            // Expects name, size and style, e.g. "Arial,12,Bold"; the style is
-                            // matched ignoring case and the size is parsed with the current
-                            // culture.
-                            fonts_.Add(key, new Font(tokenlist[0], float.Parse(tokenlist[1]), (FontStyle)Enum.Parse(typeof(FontStyle), tokenlist[2], true)));
-                            continue;
-                        }
-                        if (valuetype.Equals("Color", StringComparison.OrdinalIgnoreCase))
-                        {
-                            List<string> tokenlist = parseElementsFromString(value, valueseparator);
-                            // Three components red, green, blue, each 0 to 255; alpha is always
-                            // 255.
-                            colors_.Add(key, Color.FromArgb(Int32.Parse(tokenlist[0]), Int32.Parse(tokenlist[1]), Int32.Parse(tokenlist[2])));
-                            continue;
-                        }
-                        if (valuetype.Equals("Bitmap", StringComparison.OrdinalIgnoreCase))
-                        {
-                            bitmapnames_.Add(key, value);
-                            continue;
-                        }
-                        if (valuetype.Equals("StringList", StringComparison.OrdinalIgnoreCase))
-                        {
-                            List<string> tokenlist = parseElementsFromString(value, valueseparator);
-                            stringlists_.Add(key, tokenlist);
-                            continue;
-                        }
-                        if (valuetype == "Align")
-                        {
-                            // Align values share strings_ with String, so an Align and a String
-                            // entry may not use the same key.
-                            strings_.Add(key, value);
-                            continue;
-                        }
-                        if (valuetype.Equals("Location", StringComparison.OrdinalIgnoreCase))
-                        {
-                            List<string> tokenlist = parseElementsFromString(value, valueseparator);
-                            // Location shares stringlists_ with StringList, so their keys must
-                            // differ too.
-                            stringlists_.Add(key, tokenlist);
-                            continue;
-                        }
-                    }
-                    catch
-                    {
-                        throw (ex);
+                        resFound = false;
+                        break;
                     }
                 }
+                // The header test runs before the end-of-stream test, so a matching header on the
+                // file's last line still counts as not found.
+                while (("@begin" + currentResolution != file.ReadLine()) && !file.EndOfStream)
+                    linenumber++;
+                if (resFound || file.EndOfStream)
+                    throw (new Exception("Chosen skin doesn't support your screen."));
+                linenumber++;
+                {
+                    String line;
+                    int start;
+                    int end;
+                    string key;
+                    string valuetype;
+                    string value;
+                    while (!file.EndOfStream)
+                    {
+                        // linenumber counts physical lines so error messages point at the offending
+                        // line.
+                        linenumber++;
+                        ex = new Exception("Error reading " + skinFileName + " at line " + linenumber.ToString() + ".");
+                        line = file.ReadLine();
+                        if (line == null)
+                            throw (ex);
+                        //Recognize comments and skip them, so do empty lines.
+                        if (line.Length == 0 || line[0] == '#')
+                            continue;
+                        // Inside a block any other line starting with '@' is ignored, including
+                        // another @begin.
+                        if (line != "@end" && line[0] == '@')
+                            continue;
+                        // Reaching @end moves on to the next block for the same resolution; the method
+                        // returns when no further block exists.
+                        if (line == "@end")
+                        {
+                            linenumber++;
+                            while (("@begin" + currentResolution != file.ReadLine()) && !file.EndOfStream)
+                                linenumber++;
+                            if (file.EndOfStream)
+                                return;
+                            linenumber++;
+                            continue;
+                        }
+                        try
+                        {
+                            // Each field ends at the first occurrence of its delimiter, so keys cannot
+                            // contain ':' and values end at the first ')'. A missing delimiter makes
+                            // IndexOf return -1, Substring throws, and the catch below reports the
+                            // line number.
+                            start = 0;
+                            end = line.IndexOf(keyseparator);
+                            key = line.Substring(start, end - start);
+                            start = end + 1;
+                            end = line.IndexOf(valuebegin);
+                            valuetype = line.Substring(start, end - start);
+                            start = end + 1;
+                            end = line.IndexOf(valuend);
+                            value = line.Substring(start, end - start);
+                            //Read out the type of value and parse it.
+                            if (valuetype == "Int")
+                            {
+                                // Add throws on a key already present in the same list, also one from
+                                // an earlier block, and that is reported as a read error for this
+                                // line.
+                                integers_.Add(key, Int32.Parse(value));
+                                continue;
+                            }
+                            if (valuetype == "Bool")
+                            {
+                                booleans_.Add(key, Boolean.Parse(value));
+                                continue;
+                            }
+                            if (valuetype == "String")
+                            {
+                                strings_.Add(key, value);
+                                continue;
+                            }
+                            if (valuetype == "Point")
+                            {
+                                List<string> tokenlist = parseElementsFromString(value, valueseparator);
+                                // Tokens beyond the second are ignored; fewer than two throw.
+                                points_.Add(key, new Point(Int32.Parse(tokenlist[0]), Int32.Parse(tokenlist[1])));
+                                continue;
+                            }
+                            if (valuetype == "Font")
+                            {
+                                List<string> tokenlist = parseElementsFromString(value, valueseparator);
+                                // Expects name, size and style, e.g. "Arial,12,Bold"; the style is
+                                // matched ignoring case and the size is parsed with the current
+                                // culture.
+                                fonts_.Add(key, new Font(tokenlist[0], float.Parse(tokenlist[1]), (FontStyle)Enum.Parse(typeof(FontStyle), tokenlist[2], true)));
+                                continue;
+                            }
+                            if (valuetype.Equals("Color", StringComparison.OrdinalIgnoreCase))
+                            {
+                                List<string> tokenlist = parseElementsFromString(value, valueseparator);
+                                // Three components red, green, blue, each 0 to 255; alpha is always
+                                // 255.
+                                colors_.Add(key, Color.FromArgb(Int32.Parse(tokenlist[0]), Int32.Parse(tokenlist[1]), Int32.Parse(tokenlist[2])));
+                                continue;
+                            }
+                            if (valuetype.Equals("Bitmap", StringComparison.OrdinalIgnoreCase))
+                            {
+                                bitmapnames_.Add(key, value);
+                                continue;
+                            }
+                            if (valuetype.Equals("StringList", StringComparison.OrdinalIgnoreCase))
+                            {
+                                List<string> tokenlist = parseElementsFromString(value, valueseparator);
+                                stringlists_.Add(key, tokenlist);
+                                continue;
+                            }
+                            if (valuetype == "Align")
+                            {
+                                // Align values share strings_ with String, so an Align and a String
+                                // entry may not use the same key.
+                                strings_.Add(key, value);
+                                continue;
+                            }
+                            if (valuetype.Equals("Location", StringComparison.OrdinalIgnoreCase))
+                            {
+                                List<string> tokenlist = parseElementsFromString(value, valueseparator);
+                                // Location shares stringlists_ with StringList, so their keys must
+                                // differ too.
+                                stringlists_.Add(key, tokenlist);
+                                continue;
+                            }
+                        }
+                        catch
+                        {
+                            throw (ex);
+                        }
+                    }
 
+                }
             }
         }
 
@@ -376,10 +379,14 @@ namespace Skins
                             // two characters give the percent, here 20, so the percent must be
                             // written as two digits, e.g. "#B05" for 5.
                             string kindofchange = bitmapname.Value.Substring(bitmapname.Value.IndexOf('#') + 1, bitmapname.Value.Length - bitmapname.Value.IndexOf('#') - 1);
+                            // The loaded file and the changed copy are released once tmpbitmap
+                            // holds the result.
                             if (kindofchange[0] == 'D')
-                                tmpbitmap = new Bitmap(ControlBitmapExtensions.Darken(new Bitmap((execPath_ + skinssubdir_ + "\\" + bitmappath).Replace('\\', '/')), Int32.Parse(kindofchange.Substring(kindofchange.Length - 2))));
+                                using (Bitmap source = new Bitmap((execPath_ + skinssubdir_ + "\\" + bitmappath).Replace('\\', '/')), changed = ControlBitmapExtensions.Darken(source, Int32.Parse(kindofchange.Substring(kindofchange.Length - 2))))
+                                    tmpbitmap = new Bitmap(changed);
                             else if (kindofchange[0] == 'B')
-                                tmpbitmap = new Bitmap(ControlBitmapExtensions.Brighten(new Bitmap((execPath_ + skinssubdir_ + "\\" + bitmappath).Replace('\\', '/')), Int32.Parse(kindofchange.Substring(kindofchange.Length - 2))));
+                                using (Bitmap source = new Bitmap((execPath_ + skinssubdir_ + "\\" + bitmappath).Replace('\\', '/')), changed = ControlBitmapExtensions.Brighten(source, Int32.Parse(kindofchange.Substring(kindofchange.Length - 2))))
+                                    tmpbitmap = new Bitmap(changed);
                         }
                         else
                             tmpbitmap = new Bitmap((execPath_ + skinssubdir_ + "\\" + bitmapname.Value).Replace('\\', '/'));

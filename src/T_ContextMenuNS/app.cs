@@ -64,8 +64,15 @@ namespace T_ContextMenuNS
         protected override void Dispose(bool disposing)
         {
                 m_parent = null;
-                MenuItems.Clear();
+                // A second Dispose finds the list already gone.
+                if (MenuItems != null)
+                        MenuItems.Clear();
                 MenuItems = null;
+                if (disposing)
+                {
+                        hideTimer.Dispose();
+                        sformat.Dispose();
+                }
                 base.Dispose(disposing);
         }
         protected override void OnPaintBackground(PaintEventArgs e)
@@ -225,6 +232,8 @@ namespace T_ContextMenuNS
                 max.Height *= 2;
                 this.Width = (int)max.Width;
                 this.Height = (int)(max.Height * MenuItems.Count) + 1;
+                // A menu shown again starts unscrolled; only the check below makes it scroll.
+                scrollable = false;
                 if ( this.Height > parent.ClientSize.Height)
                 {
                     scrollable = true;
@@ -342,9 +351,10 @@ namespace T_ContextMenuNS
         {
             base.OnMouseUp(e);
 
-            // Row under the pointer: Y 70 with rows 28 high is row 2. When scrolling, row 0 is up,
-            // the last row is down, and other rows map to firstItemIndex+row-1.
-            int checkedIndex = e.Y / (int)max.Height;
+            // Row under the pointer: Y 70 with rows 28 high is row 2. The pixels below the last
+            // row, the bottom border among them, belong to the last row. When scrolling, row 0 is
+            // up, the last row is down, and other rows map to firstItemIndex+row-1.
+            int checkedIndex = Math.Min(e.Y / (int)max.Height, (this.scrollable ? this.showItemsAmount : this.MenuItems.Count) - 1);
 
             if (this.scrollable)
             {

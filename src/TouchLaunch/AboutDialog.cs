@@ -98,6 +98,7 @@ namespace TouchLaunch {
             var myProcess = new Process();
             myProcess.StartInfo = pStartInfo;
             myProcess.Start();
+            myProcess.Dispose();
         }
 
         /// <summary>
@@ -108,6 +109,7 @@ namespace TouchLaunch {
             var myProcess = new Process();
             myProcess.StartInfo = pStartInfo;
             myProcess.Start();
+            myProcess.Dispose();
         }
     }
 }

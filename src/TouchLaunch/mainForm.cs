@@ -632,6 +632,7 @@ namespace TouchLaunch
                         }
                     }
                     sr.Flush();
+                    sr.Close();
                 }
                 this.settingsSaved = true;
             }

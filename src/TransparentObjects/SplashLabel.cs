@@ -66,6 +66,8 @@ namespace TransparentObjects
 
             if (ttlcount > ttlLimit)
             {
+                // The timer goes with the label, so no tick comes after the label is gone.
+                ttlTimer.Dispose();
                 if (bg != null)
                     bg.Dispose();
 
@@ -119,7 +121,8 @@ namespace TransparentObjects
             //clean up the slave form's controls.
             if (this.Controls != null && this.Controls.Count != 0)
             {
-                foreach (Control con in this.Controls)
+                // A disposed control leaves Controls, so the loop runs over a copy.
+                foreach (Control con in new System.Collections.ArrayList(this.Controls))
                 {
                     con.Dispose();
                 }

@@ -129,8 +129,8 @@ namespace TransparentObjects
 
         /// <summary>
         /// Only TopLeft, TopCenter and TopRight change the format; any other value keeps the
-        /// previous settings. Vertical alignment is set too: TopCenter also centres vertically, and
-        /// TopRight puts the text at the bottom.
+        /// previous settings. Vertical alignment is set too: TopCenter also centres vertically, as
+        /// the square letter header wants, while TopLeft and TopRight keep the text at the top.
         /// </summary>
         public ContentAlignment TextAlign
         {
@@ -154,7 +154,7 @@ namespace TransparentObjects
                         break;
                     case ContentAlignment.TopRight:
                         format.Alignment = StringAlignment.Far;
-                        format.LineAlignment = StringAlignment.Far;
+                        format.LineAlignment = StringAlignment.Near;
                         break;
                 }
             }
@@ -182,8 +182,8 @@ namespace TransparentObjects
                                 Text,
                                  Font,
                                 backcolorbrush,
-                                new Rectangle(2,
-                                    2,
+                                new Rectangle(shadowOffset.X,
+                                    shadowOffset.Y,
                                     this.Width,
                                     this.Height),
                                 format);
@@ -236,8 +236,8 @@ namespace TransparentObjects
                                     Text,
                                      Font,
                                     backcolorbrush,
-                                    new Rectangle(2,
-                                        2,
+                                    new Rectangle(shadowOffset.X,
+                                        shadowOffset.Y,
                                         this.Width,
                                         this.Height),
                                     format);

@@ -76,6 +76,7 @@ namespace abcGrid
             if (disposing && (components != null))
             {
                 components.Dispose();
+                m_stringFormat.Dispose();
             }
             base.Dispose(disposing);
         }
@@ -86,7 +87,8 @@ namespace abcGrid
         /// </summary>
         private void InitializeComponent()
         {
-            this.aniTimer = new System.Windows.Forms.Timer();
+            this.components = new System.ComponentModel.Container();
+            this.aniTimer = new System.Windows.Forms.Timer(this.components);
             this.SuspendLayout();
             // 
             // abcGrid
@@ -254,8 +256,8 @@ namespace abcGrid
                 // background of the parent
                 IControlBackground lPar = this.Parent as IControlBackground;
 
-                // Color this background
-                if (lPar.BackgroundImage != null)
+                // Color this background; a parent without a background image gives none
+                if (lPar != null && lPar.BackgroundImage != null)
                 {
                     // Copies the part of the parent's image that lies under this control, so the
                     // control looks see-through. It also follows the control while it slides.
@@ -279,7 +281,7 @@ namespace abcGrid
                 
                 using (Pen lp = new Pen(lineColor, borderWidth))
                 {
-                    m_backBuffer.DrawLine(lp, this.Width - 1, this.Location.Y, this.Width - 1, reta.Height * rows - 1);
+                    m_backBuffer.DrawLine(lp, this.Width - 1, 0, this.Width - 1, reta.Height * rows - 1);
                 }
                 // Draw the backbuffer screen map                
                 e.Graphics.DrawImage(m_backBufferBitmap, 0, 0);
@@ -376,14 +378,16 @@ namespace abcGrid
                 {                    
                     hide();
                     // Canceled is raised at once, while the hide animation is still running.
-                    this.canceledHandler(this, e);
+                    if (this.canceledHandler != null)
+                        this.canceledHandler(this, e);
                 }
             }
             else
             {
                 hide();
                 // A release outside the control also hides the grid and cancels.
-                this.canceledHandler(this, e);
+                if (this.canceledHandler != null)
+                    this.canceledHandler(this, e);
             }
             clicked = false;
             this.Refresh();
@@ -442,7 +446,8 @@ namespace abcGrid
             {
                 if (hidStyle_ == hideType.toLeft) way = -1;
                 else if (hidStyle_ == hideType.toRight) way = 1;
-                // For fade, way keeps its previous value.
+                // Fade slides like toLeft, as Reset places the hidden grid left of its origin.
+                else way = -1;
                 aniTimer.Enabled = true;
             }
         }
@@ -459,6 +464,7 @@ namespace abcGrid
             {
                 if (hidStyle_ == hideType.toLeft) way = 1;
                 else if (hidStyle_ == hideType.toRight) way = -1;
+                else way = 1;
                 aniTimer.Enabled = true;
             }
         }
@@ -518,7 +524,7 @@ namespace abcGrid
                 // if it is finished
                 aniTimer.Enabled = false;
                 hidden = true;
-                if (makeAction)
+                if (makeAction && this.valueChangedHandler != null)
                 {
                     this.valueChangedHandler(this, e); // report the selected letter
                 }

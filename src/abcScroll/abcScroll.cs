@@ -63,7 +63,8 @@ namespace abcScroll
         /// </summary>
         private void InitializeComponent()
         {
-            this.aniTimer = new System.Windows.Forms.Timer();
+            this.components = new System.ComponentModel.Container();
+            this.aniTimer = new System.Windows.Forms.Timer(this.components);
             this.SuspendLayout();
             // 
             // abcScroll
@@ -149,8 +150,8 @@ namespace abcScroll
             {
                 // to enable transparency, we draw the parent also
                 IControlBackground lPar = this.Parent as TransparentObjects.IControlBackground;
-                // take the parent's background image
-                if (lPar.BackgroundImage != null)
+                // take the parent's background image, if the parent has one to give
+                if (lPar != null && lPar.BackgroundImage != null)
                 {
                     m_backBuffer.DrawImage(lPar.BackgroundImage, new Rectangle(0, 0, this.Width, this.Height), new Rectangle(this.Location.X, this.Location.Y, this.Width, this.Height), GraphicsUnit.Pixel);
                     
@@ -168,7 +169,7 @@ namespace abcScroll
                     int remCol = this.Height/this.alphabets.Length;
                     for (int i = 0; i < this.alphabets.Length; i++)
                     {
-                        m_backBuffer.DrawString(alphabets[i].ToString(), new System.Drawing.Font(this.Font.Name, this.Font.Size, this.Font.Style), fontBrush, new RectangleF((float)textOffset_.X, (float)(textOffset_.Y + i * remCol), this.Width, remCol));
+                        m_backBuffer.DrawString(alphabets[i].ToString(), this.Font, fontBrush, new RectangleF((float)textOffset_.X, (float)(textOffset_.Y + i * remCol), this.Width, remCol));
                     }
                 }
             }
@@ -217,8 +218,8 @@ namespace abcScroll
                 
                 else
                 {
-                    // get a value using linear calculation (y^=value_)
-                    value_ = (char)(fchar + (((double)(e.Y - 5) / (double)Height) * 25));
+                    // the letter whose band, as OnPaint draws them, lies under the pointer
+                    value_ = (char)(fchar + Math.Min((e.Y - textOffset_.Y) / (Height / alphabets.Length), alphabets.Length - 1));
                 }
             }
         }
@@ -228,8 +229,9 @@ namespace abcScroll
         /// <param name="e"></param>
         protected override void OnMouseUp(MouseEventArgs e)
         {
-            // notify the subscribers of the selected value
-            valueChangedHandler(this, e);
+            // notify the subscribers of the selected value, if there are any
+            if (valueChangedHandler != null)
+                valueChangedHandler(this, e);
         }
         /// <summary>
         /// Property
@@ -286,6 +288,8 @@ namespace abcScroll
             {
                 if (hidStyle_ == hideType.toLeft) way = -1;
                 else if (hidStyle_ == hideType.toRight) way = 1;
+                // fade slides like toLeft, so a later show brings the letters back
+                else way = -1;
                 aniTimer.Enabled = true;
             }
         }
@@ -300,6 +304,7 @@ namespace abcScroll
             {
                 if (hidStyle_ == hideType.toLeft) way = 1;
                 else if (hidStyle_ == hideType.toRight) way = -1;
+                else way = 1;
                 aniTimer.Enabled = true;
             }
         }
@@ -319,10 +324,10 @@ namespace abcScroll
             {
                 if (textOffset_.X != origLoc.X)
                 {
-                    // Steps are not clamped, so the offset reaches the target only when the
-                    // distance is a multiple of aniSpeed_. For example, 16 px at the default 2
-                    // takes 8 ticks of 50 ms each.
-                    textOffset_ = new Point(textOffset_.X + (way) * aniSpeed_, textOffset_.Y);
+                    // The last step is cut short, so the offset lands on the target whatever
+                    // aniSpeed_ is. For example, 16 px at the default 2 takes 8 ticks of 50 ms
+                    // each, and at 3 it takes 6.
+                    textOffset_ = new Point(textOffset_.X + (way) * Math.Min(aniSpeed_, Math.Abs(origLoc.X - textOffset_.X)), textOffset_.Y);
                     Invalidate();
                     return;
                 }
@@ -337,7 +342,7 @@ namespace abcScroll
                 // Hiding moves the text hideDepth pixels from the origin in the direction of way.
                 if (textOffset_.X != origLoc.X + (way) * hideDepth)
                 {
-                    textOffset_ = new Point(textOffset_.X + way * aniSpeed_, textOffset_.Y);
+                    textOffset_ = new Point(textOffset_.X + way * Math.Min(aniSpeed_, Math.Abs(origLoc.X + (way) * hideDepth - textOffset_.X)), textOffset_.Y);
                     Invalidate();
                     return;
                 }

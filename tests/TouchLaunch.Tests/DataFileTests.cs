@@ -75,6 +75,11 @@ namespace TouchLaunch.Tests
                 Device.Tap(options, 10, 4 * row + 5);
                 Device.Tap(options, 10, 8 * row + 5);
                 Device.Tap(options, 10, 15 * row + 5);
+                // A label too wide for its row, with no space to break at, is still drawn.
+                object closeAfterLaunch = Device.Get<System.Collections.IList>(options, "items")[4];
+                Device.Set(closeAfterLaunch, "text_", new string('W', 40));
+                using (Bitmap picture = new Bitmap(options.Width, options.Height))
+                using (Graphics g = Graphics.FromImage(picture)) { Device.Call(closeAfterLaunch, "Render", g, 0); }
                 List<string> actions = options.SaveToFile(@"\settings.cfg", false);
                 dialog.Close();
 
@@ -86,13 +91,32 @@ namespace TouchLaunch.Tests
             }
         }
 
+        [Fact]
+        public void SettingsWriteFontsAndColorsInTheFormTheyAreReadIn()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "Title:Font(Arial,12,Bold)\nShade:Color(10,20,30)\n");
+            AppSettings settings = new AppSettings();
+            settings.ReadFromFile(file);
+            settings.WriteToFile(file, false);
+            AppSettings saved = new AppSettings();
+            saved.ReadFromFile(file);
+            File.Delete(file);
+            Assert.Equal(12f, saved.GetFont("Title").Size);
+            Assert.Equal(FontStyle.Bold, saved.GetFont("Title").Style);
+            Assert.Equal(Color.FromArgb(10, 20, 30), saved.GetColor("Shade"));
+        }
+
         [Theory]
         [InlineData(240, 320, 40, 19)]
         [InlineData(480, 640, 80, 38)]
         public void SkinHoldsEveryKeyAtBothSizes(int width, int height, int itemHeight, int letterBar)
         {
+            string file = Device.ExeFolder + @"\skins\Dark.xml";
             Skin skin = new Skin();
-            skin.readFile(Device.ExeFolder + @"\skins\Dark.xml", width, height);
+            skin.readFile(file, width, height);
+            // The skin file is closed once read, also when it is refused below.
+            File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
             skin.BuildSkin();
             foreach (string font in new[] { "DefaultFont", "ListFont", "LetterBarFont", "LetterGridFont", "LetterHeaderFont", "CategoryNameFont" }) { skin.GetFont(font); }
             foreach (string color in new[] { "DefaultFont", "ListFont", "LetterBarFont", "LetterHeaderFont", "CategoryNameFont", "ListLineColor", "BorderColor", "SelectionColor", "BackGroundColor", "LetterHeaderBackGroundColor" }) { skin.GetColor(color); }
@@ -117,6 +141,7 @@ namespace TouchLaunch.Tests
 
             Exception unsupported = Assert.Throws<Exception>(() => new Skin().readFile(Device.ExeFolder + @"\skins\Dark.xml", 320, 240));
             Assert.Equal("Chosen skin doesn't support your screen.", unsupported.Message);
+            File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
         }
 
         [Theory]

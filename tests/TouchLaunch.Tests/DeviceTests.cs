@@ -53,6 +53,10 @@ namespace TouchLaunch.Tests
             Directory.CreateDirectory(Path.Combine(folder, "Games"));
             Shortcut("Games/Chess.lnk");
             Assert.Equal(new[] { "A", "b", "Chess" }, Scan().Select(item => item.Text).ToArray());
+
+            FileList<MyFileInfo> listed = new FileList<MyFileInfo>();
+            listed.BuildList(folder, 0, "*.lnk", new List<string> { "b.lnk", "Chess.lnk" });
+            Assert.Equal(new[] { "A.lnk", "icon.lnk", "Remove Programs.lnk" }, listed.Select(file => file.GetName()).OrderBy(name => name).ToArray());
         }
 
         [Fact]
@@ -78,6 +82,7 @@ namespace TouchLaunch.Tests
             {
                 Device.Call(about, "Donate", about, EventArgs.Empty);
                 Device.Call(about, "GoToXdaDev", about, EventArgs.Empty);
+                about.Controls.Remove(about.Controls.OfType<AlphaPng.AlphaImageControl>().Single());
             }
             // The three calls run side by side, so they are recorded in any order.
             string[] calls = Device.Recorded(log).Split('\n');

@@ -48,6 +48,16 @@ namespace TouchLaunch.Tests
             }
         }
 
+        [Fact]
+        public void AverageColorOfARegionOneRowHighIsItsColor()
+        {
+            using (Bitmap strip = new Bitmap(4, 1))
+            {
+                using (Graphics g = Graphics.FromImage(strip)) { g.Clear(Color.Red); }
+                Assert.Equal(Color.Red.ToArgb(), BitmapTools.ControlBitmapExtensions.GetAverageColor(strip, new Rectangle(0, 0, 4, 1), 2, 2).ToArgb());
+            }
+        }
+
         [Theory]
         [InlineData(KListControl.TransparencyStyle.Full)]
         [InlineData(KListControl.TransparencyStyle.Real)]
@@ -73,6 +83,10 @@ namespace TouchLaunch.Tests
                     int x = list.Width - list.ItemHeight / 2, y = list.ItemHeight + list.ItemHeight / 2;
                     Assert.Equal(Color.FromArgb(0, 200, 0).ToArgb(), picture.GetPixel(x, y).ToArgb());
                     Assert.NotEqual(Color.FromArgb(0, 200, 0).ToArgb(), picture.GetPixel(x, y + list.ItemHeight).ToArgb());
+
+                    list.ShowIcons = false;
+                    list.Refresh();
+                    Assert.NotEqual(Color.FromArgb(0, 200, 0).ToArgb(), list.ForegroundImage.GetPixel(x, y).ToArgb());
                 }
             }
             finally
