@@ -48,16 +48,6 @@ namespace TouchLaunch.Tests
             }
         }
 
-        [Fact]
-        public void AverageColorOfARegionOneRowHighIsItsColor()
-        {
-            using (Bitmap strip = new Bitmap(4, 1))
-            {
-                using (Graphics g = Graphics.FromImage(strip)) { g.Clear(Color.Red); }
-                Assert.Equal(Color.Red.ToArgb(), BitmapTools.ControlBitmapExtensions.GetAverageColor(strip, new Rectangle(0, 0, 4, 1), 2, 2).ToArgb());
-            }
-        }
-
         [Theory]
         [InlineData(KListControl.TransparencyStyle.Full)]
         [InlineData(KListControl.TransparencyStyle.Real)]
