@@ -296,14 +296,17 @@ namespace AppSettingsNS
 						// band lines up with the backdrop.
 						g.DrawImage(m_parent.DarkerBackgroundImage, m_bounds.X, m_bounds.Y - Y_offset, new Rectangle(m_bounds.X, m_bounds.Y - Y_offset, m_bounds.Width, m_bounds.Height), GraphicsUnit.Pixel);
 						
-						g.DrawString(text_,
-						             new Font(m_parent.Font.Name, m_parent.Font.Size + 4, FontStyle.Bold),
-						             b,
-						             new Rectangle(m_bounds.X + m_bounds.Width/24,
-						                           m_bounds.Y - Y_offset,
-						                           m_bounds.Width,
-						                           m_bounds.Height),
-						             m_parent.m_stringFormat);
+						using(Font bold = new Font(m_parent.Font.Name, m_parent.Font.Size + 4, FontStyle.Bold))
+						{
+							g.DrawString(text_,
+							             bold,
+							             b,
+							             new Rectangle(m_bounds.X + m_bounds.Width/24,
+							                           m_bounds.Y - Y_offset,
+							                           m_bounds.Width,
+							                           m_bounds.Height),
+							             m_parent.m_stringFormat);
+						}
 					}
 					else if(m_setting.Type=="FoldedSeparator")
 					{
@@ -319,21 +322,24 @@ namespace AppSettingsNS
  						stringFormat2.Alignment = StringAlignment.Center;
   						stringFormat2.LineAlignment = StringAlignment.Center;
 						
-						g.DrawString(m_setting.Value,
-						             new Font(m_parent.Font.Name, m_parent.Font.Size + 4, FontStyle.Bold),
-						             b,
-						             new Rectangle(m_bounds.X + m_bounds.Width/24,
-						                           m_bounds.Y - Y_offset,
-						                           m_bounds.Width/12,
-						                           m_bounds.Height), stringFormat2);
-						g.DrawString(text_,
-						             new Font(m_parent.Font.Name, m_parent.Font.Size + 4, FontStyle.Bold),
-						             b,
-						             new Rectangle(m_bounds.X + 3*(m_bounds.Width/24),
-						                           m_bounds.Y - Y_offset,
-						                           m_bounds.Width,
-						                           m_bounds.Height),
-						             m_parent.m_stringFormat);
+						using(Font bold = new Font(m_parent.Font.Name, m_parent.Font.Size + 4, FontStyle.Bold))
+						{
+							g.DrawString(m_setting.Value,
+							             bold,
+							             b,
+							             new Rectangle(m_bounds.X + m_bounds.Width/24,
+							                           m_bounds.Y - Y_offset,
+							                           m_bounds.Width/12,
+							                           m_bounds.Height), stringFormat2);
+							g.DrawString(text_,
+							             bold,
+							             b,
+							             new Rectangle(m_bounds.X + 3*(m_bounds.Width/24),
+							                           m_bounds.Y - Y_offset,
+							                           m_bounds.Width,
+							                           m_bounds.Height),
+							             m_parent.m_stringFormat);
+						}
 					}
 					else
 					{
@@ -411,14 +417,17 @@ namespace AppSettingsNS
 						}
 						else if(m_setting.Type == "integer")
 						{
-							g.DrawString(m_setting.Value,
-						             new Font(m_parent.Font.Name, 12, FontStyle.Bold),
-						             b,
-						             new Rectangle(m_bounds.Width - m_bounds.Width/10,
-						                           m_bounds.Y - Y_offset,
-						                           m_bounds.Height,
-						                           m_bounds.Height),
-						             m_parent.m_stringFormat);
+							using(Font bold = new Font(m_parent.Font.Name, 12, FontStyle.Bold))
+							{
+								g.DrawString(m_setting.Value,
+							             bold,
+							             b,
+							             new Rectangle(m_bounds.Width - m_bounds.Width/10,
+							                           m_bounds.Y - Y_offset,
+							                           m_bounds.Height,
+							                           m_bounds.Height),
+							             m_parent.m_stringFormat);
+							}
 						}
 						else if(m_setting.Type == "String" || m_setting.Type=="optionStrings" || m_setting.Type=="foldername")
 						{

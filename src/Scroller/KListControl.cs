@@ -76,7 +76,6 @@ namespace Scroller
                 {
                     m_iconAlpha = null;
                     m_iconBitmap = new Bitmap(icon.Size.Width, icon.Size.Height);
-                    m_pngtransattrib = new ImageAttributes();
                     using (Graphics m_offscreen = Graphics.FromImage(m_iconBitmap))
                     {
                         m_pngtransattrib = m_parent.PngTransAttrib;
