@@ -28,7 +28,7 @@ namespace AppSettingsNS
         public const char keyseparator = ':';
         public const char valueseparator = ',';
         public const char valuebegin = '(';
-        public const char valuend = ')';
+        public const char valueend = ')';
 
         public List<Setting> settings_;
 
@@ -111,7 +111,7 @@ namespace AppSettingsNS
 
                         // The value ends at the first ')' on the line, so a value can never contain
                         // ')'. A string containing one is cut short on the next read.
-                        end = sLine.IndexOf(valuend);
+                        end = sLine.IndexOf(valueend);
                         string str = sLine.Substring(begin, end - begin);
                         string rest = "";
                         // Everything after ')' is kept verbatim, so trailing comments survive a
@@ -469,7 +469,7 @@ namespace AppSettingsNS
             {
                 // Rebuilds the line in the same shape ReadFromFile split it, so an unchanged value
                 // is written back as it was read.
-                get { return key_ + keyseparator + type_ + valuebegin + value_ + valuend + rest_; }
+                get { return key_ + keyseparator + type_ + valuebegin + value_ + valueend + rest_; }
             }
         }
 

@@ -278,7 +278,7 @@ namespace Icontools
 		/// Fills the background first so the icon's transparent pixels show the given colour
 		/// instead.
 		/// </summary>
-		public static Bitmap GetIconFromShortcut(string filename, System.Drawing.Color TranparentColor, bool largeIcons)
+		public static Bitmap GetIconFromShortcut(string filename, System.Drawing.Color TransparentColor, bool largeIcons)
 		{
 			byte[] SHFILEINFO = new byte[4 + 4 + 4 + 2 * 260 + 2 * 80];
 			SHGetFileInfo(filename, 0, SHFILEINFO, (uint)SHFILEINFO.Length, SHGFI_ICON);
@@ -292,7 +292,7 @@ namespace Icontools
 				Bitmap bitmap = new Bitmap(icon.Width, icon.Height);
 				using (Graphics gfx = Graphics.FromImage(bitmap))
 				{
-					using (Brush brush = new SolidBrush(TranparentColor))
+					using (Brush brush = new SolidBrush(TransparentColor))
 					{
 						gfx.FillRectangle(brush, new Rectangle(0, 0, bitmap.Width, bitmap.Height));
 					}
@@ -306,7 +306,7 @@ namespace Icontools
 
 		}
 
-		public static Bitmap GetIconFromShortcut(string filename, System.Drawing.Color TranparentColor)
+		public static Bitmap GetIconFromShortcut(string filename, System.Drawing.Color TransparentColor)
 		{
 			byte[] SHFILEINFO = new byte[4 + 4 + 4 + 2 * 260 + 2 * 80];
 			SHGetFileInfo(filename, 0, SHFILEINFO, (uint)SHFILEINFO.Length, SHGFI_ICON);
@@ -320,7 +320,7 @@ namespace Icontools
 				Bitmap bitmap = new Bitmap(icon.Width, icon.Height);
 				using (Graphics gfx = Graphics.FromImage(bitmap))
 				{
-					using (Brush brush = new SolidBrush(TranparentColor))
+					using (Brush brush = new SolidBrush(TransparentColor))
 					{
 						gfx.FillRectangle(brush, new Rectangle(0, 0, bitmap.Width, bitmap.Height));
 					}

@@ -79,7 +79,7 @@ namespace Scroller
         private Point m_textShadowOffset = new Point(1, 1);
 
         /// <summary>
-        /// For the letters A to Z, the index of the item to jump to, filled by BuilScrollIndex.
+        /// For the letters A to Z, the index of the item to jump to, filled by BuildScrollIndex.
         /// </summary>
         public int[] scrollIndex = new int[26];
 
@@ -160,7 +160,7 @@ namespace Scroller
         /// Each letter gets the first item whose text starts with it or a later letter, ignoring
         /// case; a letter after every initial gets the last item.
         /// </summary>
-        public void BuilScrollIndex()
+        public void BuildScrollIndex()
         {
             for (int i = 0; i < scrollIndex.Length; i++)
             {

@@ -47,7 +47,7 @@ namespace Skins
         private char keyseparator = ':';
         private char valueseparator = ',';
         private char valuebegin = '(';
-        private char valuend = ')';
+        private char valueend = ')';
         private SortedList<string, Font> fonts_ = new SortedList<string, Font>();
         private SortedList<string, Color> colors_ = new SortedList<string, Color>();
         private SortedList<string, Bitmap> bitmaps_ = new SortedList<string, Bitmap>();
@@ -92,9 +92,9 @@ namespace Skins
         /// Reads the skinfile given as a parameter and saves the found elements into several lists which get loaded up when building the skin.
         /// </summary>
         /// <param name="skinFileName">The filename to open and read.</param>
-        /// <param name="resWitdh">The screen width to load the corresponding skin elements (scalability).</param>
+        /// <param name="resWidth">The screen width to load the corresponding skin elements (scalability).</param>
         /// <param name="resHeight">The screen height to load the corresponding skin elements (scalability).</param>
-        public void readFile(String skinFileName, int resWitdh, int resHeight)
+        public void readFile(String skinFileName, int resWidth, int resHeight)
         {
             StreamReader file;
             try
@@ -124,7 +124,7 @@ namespace Skins
                 if (resolutionLine.Substring(0, 23) != ">SUPPORTED_RESOLUTIONS:")
                     throw ex;
                 // Look for supported resolutions
-                String currentResolution = resWitdh.ToString() + "x" + resHeight.ToString();
+                String currentResolution = resWidth.ToString() + "x" + resHeight.ToString();
                 String resolutions = resolutionLine.Substring(23, resolutionLine.Length - 23);
                 List<string> resList = parseElementsFromString(resolutions, valueseparator);
                 // resFound stays true when the resolution is not in the list, and true leads to the
@@ -193,7 +193,7 @@ namespace Skins
                             end = line.IndexOf(valuebegin);
                             valuetype = line.Substring(start, end - start);
                             start = end + 1;
-                            end = line.IndexOf(valuend);
+                            end = line.IndexOf(valueend);
                             value = line.Substring(start, end - start);
                             //Read out the type of value and parse it.
                             if (valuetype == "Int")
@@ -284,9 +284,9 @@ namespace Skins
         public bool Contains(string sourcestring, char c)
         {
             // An empty string yields false.
-            foreach (char chartobeckecked in sourcestring)
+            foreach (char chartobechecked in sourcestring)
             {
-                if (chartobeckecked == c)
+                if (chartobechecked == c)
                     return true;
             }
             return false;

@@ -107,7 +107,7 @@ namespace TouchLaunch
         bool useOnlyCustomFolder = false;
         bool showTasks = false;
         ContentAlignment CategoryNameAlign = ContentAlignment.TopCenter;
-        bool exludeFiles = false;
+        bool excludeFiles = false;
         bool overrideLetterBarDefault = false;
         bool useCachedIcons = false;
         ContentAlignment overridedLetterBarLoc = ContentAlignment.TopCenter;
@@ -556,7 +556,7 @@ namespace TouchLaunch
 
         }
 
-        private void emptyCatogories()
+        private void emptyCategories()
         {
             categories.Clear();
             shortcutlists.Clear();
@@ -669,8 +669,8 @@ namespace TouchLaunch
 
             // Forced on, so exclude.txt is always applied when present. A missing or unreadable
             // file is ignored by the empty catch.
-            exludeFiles = true;
-            if (exludeFiles)
+            excludeFiles = true;
+            if (excludeFiles)
             {
                 try
                 {
@@ -894,7 +894,7 @@ namespace TouchLaunch
                 }
             }
             // Must follow the last AddItem, because the letter jumps read scrollIndex.
-            this.mainList.BuilScrollIndex();
+            this.mainList.BuildScrollIndex();
             // With the default 10, the letter bar appears only at 11 or more items.
             if (this.mainList.Count > this.abc_list_item_min) { this.abcIndexer.show(); } else { this.abcIndexer.hide(); }
             splashLabel newcat = new splashLabel(this.mainList.Location, CategoryNameLabelFont, CategoryNameLabelFontColor, categories[currentCategory],7);
@@ -1099,18 +1099,18 @@ namespace TouchLaunch
         /// </summary>
         private void ReplaceFolderView()
         {
-            FileInfo FoldeViewInWindows = new FileInfo("\\Windows\\folderview.exe");
-            FileInfo FoldeViewCfgInWindows = new FileInfo("\\Windows\\folderview.cfg");
-            if ((FoldeViewCfgInWindows.Exists) && (FoldeViewInWindows.Exists))
+            FileInfo FolderViewInWindows = new FileInfo("\\Windows\\folderview.exe");
+            FileInfo FolderViewCfgInWindows = new FileInfo("\\Windows\\folderview.cfg");
+            if ((FolderViewCfgInWindows.Exists) && (FolderViewInWindows.Exists))
             {
                 try
                 {
                     // Read-only or hidden attributes are cleared first, because FileInfo.Delete
                     // fails on a read-only file.
-                    FoldeViewInWindows.Attributes = FoldeViewInWindows.Attributes & ~(FileAttributes.ReadOnly | FileAttributes.Hidden);
-                    FoldeViewInWindows.Delete();
-                    FoldeViewCfgInWindows.Attributes = FoldeViewCfgInWindows.Attributes & ~(FileAttributes.ReadOnly | FileAttributes.Hidden);
-                    FoldeViewCfgInWindows.Delete();
+                    FolderViewInWindows.Attributes = FolderViewInWindows.Attributes & ~(FileAttributes.ReadOnly | FileAttributes.Hidden);
+                    FolderViewInWindows.Delete();
+                    FolderViewCfgInWindows.Attributes = FolderViewCfgInWindows.Attributes & ~(FileAttributes.ReadOnly | FileAttributes.Hidden);
+                    FolderViewCfgInWindows.Delete();
                 }
                 catch
                 {
@@ -1125,14 +1125,14 @@ namespace TouchLaunch
                 willi.Close();
                 // Attributes on existing targets are cleared so the overwriting CopyTo can replace
                 // them.
-                if (FoldeViewInWindows.Exists) { FoldeViewInWindows.Attributes = FoldeViewInWindows.Attributes & ~(FileAttributes.ReadOnly | FileAttributes.Hidden); }
-                if (FoldeViewCfgInWindows.Exists) { FoldeViewCfgInWindows.Attributes = FoldeViewCfgInWindows.Attributes & ~(FileAttributes.ReadOnly | FileAttributes.Hidden); }
+                if (FolderViewInWindows.Exists) { FolderViewInWindows.Attributes = FolderViewInWindows.Attributes & ~(FileAttributes.ReadOnly | FileAttributes.Hidden); }
+                if (FolderViewCfgInWindows.Exists) { FolderViewCfgInWindows.Attributes = FolderViewCfgInWindows.Attributes & ~(FileAttributes.ReadOnly | FileAttributes.Hidden); }
                 try
                 {
-                    FoldeViewInWindows = new FileInfo(settingsPath+"folderview.exe");
-                    FoldeViewInWindows.CopyTo("\\Windows\\folderview.exe", true);
-                    FoldeViewCfgInWindows = new FileInfo(settingsPath + "folderview.cfg");
-                    FoldeViewCfgInWindows.CopyTo("\\Windows\\folderview.cfg", true);
+                    FolderViewInWindows = new FileInfo(settingsPath+"folderview.exe");
+                    FolderViewInWindows.CopyTo("\\Windows\\folderview.exe", true);
+                    FolderViewCfgInWindows = new FileInfo(settingsPath + "folderview.cfg");
+                    FolderViewCfgInWindows.CopyTo("\\Windows\\folderview.cfg", true);
                 }
                 catch
                 {
@@ -1142,12 +1142,12 @@ namespace TouchLaunch
         }
         private void menuOptions_Click(object sender, System.EventArgs e)
         {
-            FileInfo FoldeViewInWindows = new FileInfo("\\Windows\\folderview.cfg");
+            FileInfo FolderViewCfgInWindows = new FileInfo("\\Windows\\folderview.cfg");
             AppSettings temp = new AppSettings();
             temp.ReadFromFile(execpath + @"\settings.cfg");
             // Syncs the ReplaceFolderView option with whether the cfg exists in \Windows, so the
             // dialog shows the current state.
-            if (FoldeViewInWindows.Exists) { temp.SetBoolean("ReplaceFolderView", true); } else { temp.SetBoolean("ReplaceFolderView", false); }
+            if (FolderViewCfgInWindows.Exists) { temp.SetBoolean("ReplaceFolderView", true); } else { temp.SetBoolean("ReplaceFolderView", false); }
             temp.WriteToFile(execpath + @"\settings.cfg", false);
             temp.Dispose();
             SlaveDialog settingsForm = new SlaveDialog(this);

@@ -16,7 +16,7 @@ namespace TransparentObjects
         protected ContentAlignment alignment = ContentAlignment.TopLeft;
         protected Color bordersColor = Color.Black;
 
-        protected bool tranparent = true;
+        protected bool transparent = true;
 
         protected bool shadow = true;
         protected Color shadowColor = Color.Black;
@@ -107,11 +107,11 @@ namespace TransparentObjects
         {
             get
             {
-                return tranparent;
+                return transparent;
             }
             set
             {
-                tranparent = value;
+                transparent = value;
             }
         }
 
@@ -217,7 +217,7 @@ namespace TransparentObjects
                     {
                         // When Transparent is set, the label takes the parent's BackColor before
                         // clearing.
-                        if (tranparent)
+                        if (transparent)
                             BackColor = Parent.BackColor;
                         g.Clear(BackColor);
                     }

@@ -150,7 +150,7 @@ namespace TouchLaunch.Tests
                 item.YIndex = i;
                 list.AddItem(item);
             }
-            list.BuilScrollIndex();
+            list.BuildScrollIndex();
             Assert.Equal(0, list.scrollIndex[0]);
             Assert.Equal(2, list.scrollIndex['B' - 65]);
             Assert.Equal(2, list.scrollIndex['C' - 65]);
