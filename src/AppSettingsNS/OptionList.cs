@@ -77,14 +77,14 @@ namespace AppSettingsNS
 							b = e+1;
 							e =s.IndexOf(")");
 							string options =s.Substring(b, e-b);
-							List<string> alue = AppSettings.parseElementsFromString(options, ',');
+							List<string> values = AppSettings.parseElementsFromString(options, ',');
 							{
 								if(key == "StringList")
 								{
 									// StringList replaces any options gathered so far. Display
 									// texts are translated where possible; the SortedList indexer
 									// throws on a missing key, so the raw value is used instead.
-									options_ = alue;
+									options_ = values;
 									foreach(string st in options_)
 									{
 										try
@@ -103,7 +103,7 @@ namespace AppSettingsNS
 									// keeps them; later entries for that key are ignored.
 									if(!m_parent.change_actions.ContainsKey(m_setting.Key))
 									{
-										m_parent.change_actions.Add(m_setting.Key, alue);
+										m_parent.change_actions.Add(m_setting.Key, values);
 									}
 								}
 								else if(key=="ScanFolderNames")
@@ -112,27 +112,27 @@ namespace AppSettingsNS
 									// folder under the executable's directory. The remaining
 									// elements become fixed options placed before the subfolder
 									// names, and subfolder names are shown untranslated.
-									List<string> tasta = AppSettings.parseElementsFromString(options, ',');
-									if (tasta.Count>1) {
-									    for (int z=1;z<tasta.Count;z++) {
-									        options_.Add(tasta[z]);
+									List<string> elements = AppSettings.parseElementsFromString(options, ',');
+									if (elements.Count>1) {
+									    for (int z=1;z<elements.Count;z++) {
+									        options_.Add(elements[z]);
 									        try {
-									            optionstexts_.Add(m_parent.currentLanguage[tasta[z]]);
+									            optionstexts_.Add(m_parent.currentLanguage[elements[z]]);
 									        }
 									        catch {
-									            optionstexts_.Add(tasta[z]);
+									            optionstexts_.Add(elements[z]);
 									        }
 									    }				
 						                    		}															  
 									// The path is joined by plain concatenation and
 									// GetDirectoryName leaves no trailing separator, so the folder
 									// must start with one.
-									DirectoryInfo dir = new DirectoryInfo(@m_parent.execPath_ + tasta[0]);
-									DirectoryInfo[] skins = null;
-									skins = dir.GetDirectories();
-									foreach(DirectoryInfo ff in skins)
+									DirectoryInfo dir = new DirectoryInfo(@m_parent.execPath_ + elements[0]);
+									DirectoryInfo[] folders = null;
+									folders = dir.GetDirectories();
+									foreach(DirectoryInfo folder in folders)
 									{
-										string str = ff.Name;
+										string str = folder.Name;
 										options_.Add(str);
 										optionstexts_.Add(str);
 									}
@@ -141,24 +141,24 @@ namespace AppSettingsNS
 								{
 									// ScanFiles(folder,pattern,extra...): the pattern goes to
 									// GetFiles, and fixed options start from the third element.
-									List<string> tasta = AppSettings.parseElementsFromString(options, ',');
-									if (tasta.Count>2) {
-									    for (int z=2;z<tasta.Count;z++) {
-									        options_.Add(tasta[z]);
+									List<string> elements = AppSettings.parseElementsFromString(options, ',');
+									if (elements.Count>2) {
+									    for (int z=2;z<elements.Count;z++) {
+									        options_.Add(elements[z]);
 									        try {
-									            optionstexts_.Add(m_parent.currentLanguage[tasta[z]]);
+									            optionstexts_.Add(m_parent.currentLanguage[elements[z]]);
 									        }
 									        catch {
-									            optionstexts_.Add(tasta[z]);
+									            optionstexts_.Add(elements[z]);
 									        }
 									    }
 									}																				
-									DirectoryInfo dir = new DirectoryInfo(@m_parent.execPath_ + tasta[0]);
-									FileInfo[] skins = null;
-									skins = dir.GetFiles(tasta[1]);
-									foreach(FileInfo ff in skins)
+									DirectoryInfo dir = new DirectoryInfo(@m_parent.execPath_ + elements[0]);
+									FileInfo[] files = null;
+									files = dir.GetFiles(elements[1]);
+									foreach(FileInfo file in files)
 									{
-										string str = ff.Name;
+										string str = file.Name;
 										options_.Add(str);
 										optionstexts_.Add(str);
 									}
@@ -611,10 +611,10 @@ namespace AppSettingsNS
 			shown_items.Clear();
 			int off = 0;
 			
-			using(Bitmap immmage = new Bitmap(Parent.Width, Parent.Height))
-			using(Graphics img = Graphics.FromImage(immmage)) {
-			  var proba = img.MeasureString("Hah", m_parent.Font);
-			  SettingItemHeight = (int)(proba.Height * 2.5);
+			using(Bitmap measureBitmap = new Bitmap(Parent.Width, Parent.Height))
+			using(Graphics g = Graphics.FromImage(measureBitmap)) {
+			  var sample = g.MeasureString("Hah", m_parent.Font);
+			  SettingItemHeight = (int)(sample.Height * 2.5);
 			}
 		       
 			foreach(AppSettings.Setting v in settings.settings_)
@@ -634,7 +634,7 @@ namespace AppSettingsNS
 		public void Reset()
 		{
 			shown_items.Clear();
-			int height = 0;
+			int row = 0;
 			AppSettings.Setting folder =null;
 			
 			foreach(Settingitem item in items) 
@@ -642,22 +642,22 @@ namespace AppSettingsNS
 				if(item.m_setting.Type=="FoldedSeparator")
 				{
 					folder = item.m_setting;
-					Rectangle settingRect = new Rectangle(0, height * SettingItemHeight, Width, SettingItemHeight);
+					Rectangle settingRect = new Rectangle(0, row * SettingItemHeight, Width, SettingItemHeight);
 					item.m_bounds = settingRect;
 					shown_items.Add(item);
-					height++;
+					row++;
 				} 
 				else if(folder!=null)
 				{
 					if(folder.Value=="-")
 					{
 						
-						Rectangle settingRect = new Rectangle(0, height * SettingItemHeight, Width, SettingItemHeight);
+						Rectangle settingRect = new Rectangle(0, row * SettingItemHeight, Width, SettingItemHeight);
 						item.m_bounds = settingRect;
 		            	if(item.m_hidden==false)
 		            	{
 		                	shown_items.Add(item);
-		                	height++;
+		                	row++;
 		             	}
 					}
 				}

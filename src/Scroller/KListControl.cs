@@ -76,7 +76,7 @@ namespace Scroller
                 {
                     m_iconAlpha = null;
                     m_iconBitmap = new Bitmap(icon.Size.Width, icon.Size.Height);
-                    using (Graphics m_offscreen = Graphics.FromImage(m_iconBitmap))
+                    using (Graphics offscreen = Graphics.FromImage(m_iconBitmap))
                     {
                         m_pngtransattrib = m_parent.PngTransAttrib;
                         using (SolidBrush sb = new SolidBrush(m_parent.PngTransParencyColor))
@@ -84,9 +84,9 @@ namespace Scroller
                             // The fill must come before the PNG is drawn. Pixels left uncovered
                             // then hold the key colour that PngTransAttrib drops when the bitmap
                             // is painted.
-                            m_offscreen.FillRectangle(sb, 0, 0, m_iconBitmap.Width, m_iconBitmap.Height);
+                            offscreen.FillRectangle(sb, 0, 0, m_iconBitmap.Width, m_iconBitmap.Height);
                         }
-                        icon.Draw(m_offscreen, new Rectangle(0, 0, icon.Size.Width, icon.Size.Height));
+                        icon.Draw(offscreen, new Rectangle(0, 0, icon.Size.Width, icon.Size.Height));
                     }
                 }
                 m_text = text;
@@ -121,13 +121,13 @@ namespace Scroller
                     AlphaPng.AlphaImage customAl = AlphaPng.AlphaImage.CreateFromFile(customicon);
                     m_iconBitmap = new Bitmap(customAl.Size.Width, customAl.Size.Height);
                     m_pngtransattrib = m_parent.PngTransAttrib;
-                    using (Graphics m_offscreen = Graphics.FromImage(m_iconBitmap))
+                    using (Graphics offscreen = Graphics.FromImage(m_iconBitmap))
                     {
                         using (SolidBrush sb = new SolidBrush(m_parent.PngTransParencyColor))
                         {
-                            m_offscreen.FillRectangle(sb, new Rectangle(0, 0, m_iconBitmap.Width, m_iconBitmap.Height));
+                            offscreen.FillRectangle(sb, new Rectangle(0, 0, m_iconBitmap.Width, m_iconBitmap.Height));
                         }
-                        customAl.Draw(m_offscreen, new Rectangle(0, 0, customAl.Size.Width, customAl.Size.Height));
+                        customAl.Draw(offscreen, new Rectangle(0, 0, customAl.Size.Width, customAl.Size.Height));
                     }
                 }
                 else if (m_parent.IconTransparency == KListControl.TransparencyStyle.Simulated_Black_BG)
@@ -138,13 +138,13 @@ namespace Scroller
                     // A null m_pngtransattrib makes iconRender draw this bitmap with TransAttrib,
                     // so TransParencyColor is the colour keyed out.
                     m_pngtransattrib = null;
-                    using (Graphics m_offscreen = Graphics.FromImage(m_iconBitmap))
+                    using (Graphics offscreen = Graphics.FromImage(m_iconBitmap))
                     {
                         using (SolidBrush sb = new SolidBrush(m_parent.TransParencyColor))
                         {
-                            m_offscreen.FillRectangle(sb, new Rectangle(0, 0, m_iconBitmap.Width, m_iconBitmap.Height));
+                            offscreen.FillRectangle(sb, new Rectangle(0, 0, m_iconBitmap.Width, m_iconBitmap.Height));
                         }
-                        customAl.Draw(m_offscreen, new Rectangle(0, 0, customAl.Size.Width, customAl.Size.Height));
+                        customAl.Draw(offscreen, new Rectangle(0, 0, customAl.Size.Width, customAl.Size.Height));
                     }
                 }
                 m_text = text;

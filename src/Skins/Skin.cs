@@ -127,14 +127,14 @@ namespace Skins
                 String currentResolution = resWidth.ToString() + "x" + resHeight.ToString();
                 String resolutions = resolutionLine.Substring(23, resolutionLine.Length - 23);
                 List<string> resList = parseElementsFromString(resolutions, valueseparator);
-                // resFound stays true when the resolution is not in the list, and true leads to the
+                // resMissing stays true when the resolution is not in the list, and leads to the
                 // throw below.
-                bool resFound = true;
+                bool resMissing = true;
                 foreach (String res in resList)
                 {
                     if (res == currentResolution)
                     {
-                        resFound = false;
+                        resMissing = false;
                         break;
                     }
                 }
@@ -142,7 +142,7 @@ namespace Skins
                 // file's last line still counts as not found.
                 while (("@begin" + currentResolution != file.ReadLine()) && !file.EndOfStream)
                     linenumber++;
-                if (resFound || file.EndOfStream)
+                if (resMissing || file.EndOfStream)
                     throw (new Exception("Chosen skin doesn't support your screen."));
                 linenumber++;
                 {

@@ -83,12 +83,12 @@ namespace T_ContextMenuNS
             if (MenuItems.Count != 0)
             {
                 // Background
-                TransparentObjects.IControlBackground parentx = m_parent as TransparentObjects.IControlBackground;
-                if (parentx.BackgroundImage != null)
+                TransparentObjects.IControlBackground background = m_parent as TransparentObjects.IControlBackground;
+                if (background.BackgroundImage != null)
                 {
                     // Copies the part of the parent's darker background under the menu, so the
                     // menu looks like a shaded see-through panel.
-                    e.Graphics.DrawImage(parentx.DarkerBackgroundImage, new Rectangle(0, 0, this.Width, this.Height),
+                    e.Graphics.DrawImage(background.DarkerBackgroundImage, new Rectangle(0, 0, this.Width, this.Height),
                             new Rectangle(this.Location.X, this.Location.Y, this.Width, this.Height), GraphicsUnit.Pixel);
                 }
                 else
@@ -165,16 +165,16 @@ namespace T_ContextMenuNS
                         }
 
                         // Down arrow
-                        int tmp0 = (this.showItemsAmount - 1) * (int)max.Height;
-                        rect = new Rectangle(0, tmp0, (int)max.Width - 1, (int)max.Height);
+                        int downArrowTop = (this.showItemsAmount - 1) * (int)max.Height;
+                        rect = new Rectangle(0, downArrowTop, (int)max.Width - 1, (int)max.Height);
                         e.Graphics.DrawRectangle(pen, rect);
 
                         using (SolidBrush brush = new SolidBrush(m_parent.ForeColor))
                         {
                             Point[] arrow2 = new Point[3];
-                            arrow2[0] = new Point((int)(max.Width / 2.0f), (int)(3.0f * max.Height / 4.0f) + tmp0);
-                            arrow2[1] = new Point((int)(2.0f * max.Width / 6.0f), (int)(max.Height / 4.0f) + tmp0);
-                            arrow2[2] = new Point((int)(4.0f * max.Width / 6.0f), (int)(max.Height / 4.0f) + tmp0);
+                            arrow2[0] = new Point((int)(max.Width / 2.0f), (int)(3.0f * max.Height / 4.0f) + downArrowTop);
+                            arrow2[1] = new Point((int)(2.0f * max.Width / 6.0f), (int)(max.Height / 4.0f) + downArrowTop);
+                            arrow2[2] = new Point((int)(4.0f * max.Width / 6.0f), (int)(max.Height / 4.0f) + downArrowTop);
                             e.Graphics.FillPolygon(brush, arrow2);
                         }
                     }

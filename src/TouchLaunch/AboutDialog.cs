@@ -14,7 +14,7 @@ namespace TouchLaunch {
     /// control above it, so the order of construction matters.
     /// </summary>
     class AboutDialog : SlaveDialog {
-        public AboutDialog(Form __parent, String versionnum, String skinFile) : base(__parent) {
+        public AboutDialog(Form parent, String versionnum, String skinFile) : base(parent) {
             // On landscape screens, where height is the short side, every font here shrinks by two
             // points. For example, the title goes from 22 to 20 and the body from 12 to 10.
             int small = 0;

@@ -287,8 +287,8 @@ namespace TouchLaunch
             // The last character of AcbGridWidth is dropped before parsing, e.g. "80%" gives 80.
             // The grid becomes 80% of the form's current width, e.g. 240 * 0.8 = 192. In the
             // constructor this runs before skinSetup sets the width to the screen width.
-            int x = Int32.Parse(readSettings.GetString("AcbGridWidth").Substring(0, readSettings.GetString("AcbGridWidth").Length - 0001));
-            this.abcGridIndexer.Width = (int)((float)(this.Width * (x / 100f)));
+            int gridWidthPercent = Int32.Parse(readSettings.GetString("AcbGridWidth").Substring(0, readSettings.GetString("AcbGridWidth").Length - 0001));
+            this.abcGridIndexer.Width = (int)((float)(this.Width * (gridWidthPercent / 100f)));
             overrideLetterBarDefault = readSettings.GetBoolean("OverrideLetterBarLocation");
             // The stored location is a side name such as "Left" or "Right", prefixed with "Top" to
             // form a ContentAlignment name. Enum.Parse ignores case here and throws
@@ -411,12 +411,12 @@ namespace TouchLaunch
             Point resolution = new Point(this.Width, this.Height);
             bool useWidthHeight = skin.GetBoolean("UseRelativeDistants");
             // The skin names only the side, so "Top" is prepended as for the settings value.
-            ContentAlignment tempAlign = (ContentAlignment)Enum.Parse(ContentAlignment.TopCenter.GetType(), "Top" + skin.GetString("LetterBarDefaultPositition"), true);
-            if (overrideLetterBarDefault) { tempAlign = this.overridedLetterBarLoc; }
+            ContentAlignment letterBarAlign = (ContentAlignment)Enum.Parse(ContentAlignment.TopCenter.GetType(), "Top" + skin.GetString("LetterBarDefaultPositition"), true);
+            if (overrideLetterBarDefault) { letterBarAlign = this.overridedLetterBarLoc; }
             if (useWidthHeight)
             {
                 Point alphPoint = skin.GetRelativePoint("LetterBarTextLocationL", resolution);
-                if (tempAlign == ContentAlignment.TopRight) { alphPoint = skin.GetRelativePoint("LetterBarTextLocationR", resolution); }
+                if (letterBarAlign == ContentAlignment.TopRight) { alphPoint = skin.GetRelativePoint("LetterBarTextLocationR", resolution); }
 
                 this.abcIndexer.TextOffset = alphPoint;
                 this.abcIndexer.Width = skin.GetRelativeInt("LetterBarWidth", resolution.X);
@@ -436,7 +436,7 @@ namespace TouchLaunch
             else
             {
                 this.abcIndexer.TextOffset = skin.GetPoint("LetterBarTextLocationL");
-                if (tempAlign == ContentAlignment.TopRight) { this.abcIndexer.TextOffset = skin.GetPoint("LetterBarTextLocationR"); }
+                if (letterBarAlign == ContentAlignment.TopRight) { this.abcIndexer.TextOffset = skin.GetPoint("LetterBarTextLocationR"); }
                 this.abcIndexer.Width = skin.GetInt("LetterBarWidth");
                 this.overlayIndexShow.Location = skin.GetPoint("LetterHeaderLocation");
                 this.mainList.ItemHeight = skin.GetInt("ListItemHeight");
@@ -446,7 +446,7 @@ namespace TouchLaunch
             }
             // Only TopLeft puts the bar on the left. TopCenter and TopRight both place it at the
             // right edge.
-            if (tempAlign == ContentAlignment.TopLeft)
+            if (letterBarAlign == ContentAlignment.TopLeft)
             {
                 this.abcIndexer.Location = new Point(0, 0);
             }
@@ -478,8 +478,8 @@ namespace TouchLaunch
                 this.abcGridIndexer.Location = new Point(this.Width - this.abcGridIndexer.Width, 0);
             }
 
-            string tempalign = "Top" + skin.GetString("CategoryNameAlign");
-            CategoryNameAlign = (ContentAlignment)Enum.Parse(ContentAlignment.TopCenter.GetType(), tempalign, true);
+            string categoryAlignName = "Top" + skin.GetString("CategoryNameAlign");
+            CategoryNameAlign = (ContentAlignment)Enum.Parse(ContentAlignment.TopCenter.GetType(), categoryAlignName, true);
 
             this.mainList.SeparatorColor = skin.GetColor("ListLineColor");
             this.overlayIndexShow.BordersColor = skin.GetColor("BorderColor");
@@ -729,27 +729,27 @@ namespace TouchLaunch
                     }
                 }
             }
-            foreach (MyFileInfo kvp in newList)
+            foreach (MyFileInfo shortcut in newList)
             {
-                if (kvp.Exists())
+                if (shortcut.Exists())
                 {
                     if (showIcons)
                     {
                         Bitmap newIcon = null;
                         string newIconFile = null;
                         if (filelist != null)
-                            foreach (FileInfo fl in filelist)
+                            foreach (FileInfo iconFile in filelist)
                             {
                                 // Both names lose their last four characters, which assumes
                                 // three-letter extensions. For example "Mail.lnk" and "Mail.png"
                                 // both become "Mail" and match. Names shorter than four characters
                                 // throw.
-                                string tempstr = fl.Name.Substring(0, fl.Name.Length - 4);
-                                string currentKVP = kvp.GetName().Substring(0, kvp.GetName().Length - 4);
+                                string iconName = iconFile.Name.Substring(0, iconFile.Name.Length - 4);
+                                string shortcutName = shortcut.GetName().Substring(0, shortcut.GetName().Length - 4);
 
-                                if (currentKVP == tempstr) 
+                                if (shortcutName == iconName) 
                                 { 
-                                    newIconFile = fl.FullName;
+                                    newIconFile = iconFile.FullName;
                                     break;
                                 }
                             }
@@ -760,11 +760,11 @@ namespace TouchLaunch
                         {
                             if (myCache.Count != 0)
                             {
-                                if (myCache.ContainsKey(kvp.GetFullName()))
+                                if (myCache.ContainsKey(shortcut.GetFullName()))
                                 {
-                                    if (myCache.ContainsKey(kvp.GetFullName()))
+                                    if (myCache.ContainsKey(shortcut.GetFullName()))
                                     { 
-                                        newIcon = new Bitmap(myCache[kvp.GetFullName()]);
+                                        newIcon = new Bitmap(myCache[shortcut.GetFullName()]);
                                     }
                                 }
                             }
@@ -773,14 +773,14 @@ namespace TouchLaunch
                         {
                             try
                             {
-                                newIcon = Icontools.Icontools.GetIconFromShortcut(kvp.GetFullName(), this.mainList.TransParencyColor, highRes);
+                                newIcon = Icontools.Icontools.GetIconFromShortcut(shortcut.GetFullName(), this.mainList.TransParencyColor, highRes);
                                 if ((useCachedIcons) && (!cacheempty) && (myCache != null))
                                 {
                                     if (myCache.Count != 0)
                                     {
-                                        if (!myCache.ContainsKey(kvp.GetFullName()))
+                                        if (!myCache.ContainsKey(shortcut.GetFullName()))
                                         {
-                                            myCache.Add(kvp.GetFullName(), new Bitmap(newIcon));
+                                            myCache.Add(shortcut.GetFullName(), new Bitmap(newIcon));
                                             cacheUpdated = true;
                                         }
                                     }
@@ -791,27 +791,27 @@ namespace TouchLaunch
                                 newIcon = null;
                             }
                         }
-                        KListItem temp = null;
+                        KListItem item = null;
                         // An icon-pack file takes priority over a cached or extracted bitmap; with
                         // neither, the item shows text only. The text is the shortcut name without
                         // ".lnk".
                         if (newIconFile != null)
                         { 
-                            temp = new KListItem(mainList, newIconFile,
-                             kvp.GetName().Substring(0, kvp.GetName().Length - 4), kvp);
+                            item = new KListItem(mainList, newIconFile,
+                             shortcut.GetName().Substring(0, shortcut.GetName().Length - 4), shortcut);
                         }
                         else if (newIcon != null)
                         {
-                            temp = new KListItem(mainList, newIcon,
-                                kvp.GetName().Substring(0, kvp.GetName().Length - 4), kvp);
+                            item = new KListItem(mainList, newIcon,
+                                shortcut.GetName().Substring(0, shortcut.GetName().Length - 4), shortcut);
                         }
-                        else { temp = new KListItem(mainList, kvp.GetName().Substring(0, kvp.GetName().Length - 4), kvp); }
-                        this.allPrograms.Add(temp);
+                        else { item = new KListItem(mainList, shortcut.GetName().Substring(0, shortcut.GetName().Length - 4), shortcut); }
+                        this.allPrograms.Add(item);
                     }
                     else
                     {
-                        KListItem temp = new KListItem(mainList, kvp.GetName().Substring(0, kvp.GetName().Length - 4), kvp);
-                        allPrograms.Add(temp);
+                        KListItem item = new KListItem(mainList, shortcut.GetName().Substring(0, shortcut.GetName().Length - 4), shortcut);
+                        allPrograms.Add(item);
                     }
                 }
             }
@@ -819,13 +819,13 @@ namespace TouchLaunch
             {
                 if (cacheempty)
                 {
-                    foreach (KListItem newLI in allPrograms)
+                    foreach (KListItem item in allPrograms)
                     {
-                        if (newLI.Icon != null)
+                        if (item.Icon != null)
                         {
                             if (myCache != null)
                             {
-                                myCache.Add(((MyFileInfo)newLI.Value).GetFullName(), new Bitmap(newLI.Icon));
+                                myCache.Add(((MyFileInfo)item.Value).GetFullName(), new Bitmap(item.Icon));
                                 cacheUpdated = true;
                             }
                         }
@@ -866,29 +866,29 @@ namespace TouchLaunch
 
             if (categories[currentCategory] == lang_allProg)
             {
-                foreach (KListItem hmm in allPrograms)
+                foreach (KListItem item in allPrograms)
                 {
                     // YIndex numbers the visible rows consecutively from 0 within the current
                     // category.
-                    hmm.XIndex = 0;
-                    hmm.YIndex = ListCounter;
-                    this.mainList.AddItem(hmm);
+                    item.XIndex = 0;
+                    item.YIndex = ListCounter;
+                    this.mainList.AddItem(item);
                     ListCounter++;
                 }
             }
             else
             {
                 this.shortcutlists[categories[currentCategory]].Sort();
-                foreach (KListItem hmm in allPrograms)
+                foreach (KListItem item in allPrograms)
                 {
                     // Categories match by display text, the shortcut name without extension.
                     // Category files therefore hold names, not paths. Items keep allPrograms' name
                     // order.
-                    if (shortcutlists[categories[currentCategory]].Contains(hmm.Text))
+                    if (shortcutlists[categories[currentCategory]].Contains(item.Text))
                     {
-                        hmm.XIndex = 0;
-                        hmm.YIndex = ListCounter;
-                        this.mainList.AddItem(hmm);
+                        item.XIndex = 0;
+                        item.YIndex = ListCounter;
+                        this.mainList.AddItem(item);
                         ListCounter++;
                     }
                 }
@@ -973,10 +973,10 @@ namespace TouchLaunch
         {
             // The file is checked again because it may have been removed since the scan. The Run
             // item in the context menu also comes here.
-            MyFileInfo template = (MyFileInfo)this.mainList.SelectedItem.Value;
-            if (template.Exists())
+            MyFileInfo shortcut = (MyFileInfo)this.mainList.SelectedItem.Value;
+            if (shortcut.Exists())
             {
-                template.Run();
+                shortcut.Run();
             }
         }
 
@@ -997,31 +997,31 @@ namespace TouchLaunch
 
         private void showContext(object sender, EventArgs e)
         {
-            T_ContextMenu t = new T_ContextMenu();
-            t.SelectionColor = this.mainList.SelectedItemBackColor;
-            t.BorderColor = this.mainList.SeparatorColor;
-            T_MenuItem x = new T_MenuItem();
-            x.Text = this.lang_run;
-            x.Click += new EventHandler(this.runShortcut);
-            t.MenuItems.Add(x);
+            T_ContextMenu menu = new T_ContextMenu();
+            menu.SelectionColor = this.mainList.SelectedItemBackColor;
+            menu.BorderColor = this.mainList.SeparatorColor;
+            T_MenuItem runItem = new T_MenuItem();
+            runItem.Text = this.lang_run;
+            runItem.Click += new EventHandler(this.runShortcut);
+            menu.MenuItems.Add(runItem);
             // Index 0 is the all-programs list, which offers copying. Every other category offers
             // removal.
             if (this.currentCategory != 0)
             {
-                T_MenuItem y = new T_MenuItem();
-                y.Text = this.lang_rmfromct;
-                y.Click += new EventHandler(this.DeleteFromCategory_Click);
-                t.MenuItems.Add(y);
+                T_MenuItem removeItem = new T_MenuItem();
+                removeItem.Text = this.lang_rmfromct;
+                removeItem.Click += new EventHandler(this.DeleteFromCategory_Click);
+                menu.MenuItems.Add(removeItem);
             }
             else
             {
-                T_MenuItem z = new T_MenuItem();
-                z.Text = this.lang_cptoct;
-                z.Click += new EventHandler(this.CopyToCategoryMenu_Click);
-                t.MenuItems.Add(z);
+                T_MenuItem copyItem = new T_MenuItem();
+                copyItem.Text = this.lang_cptoct;
+                copyItem.Click += new EventHandler(this.CopyToCategoryMenu_Click);
+                menu.MenuItems.Add(copyItem);
             }
             // Opens at the right edge, level with the last touch on the list.
-            t.Show(this, new Point(this.Width, this.mainList.LastMousePoint.Y));
+            menu.Show(this, new Point(this.Width, this.mainList.LastMousePoint.Y));
         }
 
         private void DeleteFromCategory_Click(object sender, System.EventArgs e)
@@ -1034,13 +1034,13 @@ namespace TouchLaunch
         private void CopyToCategoryMenu_Click(object sender, System.EventArgs e)
         {
             ((T_MenuItem)sender).Checked = true;
-            T_ContextMenu t = new T_ContextMenu();
-            t.SelectionColor = this.mainList.SelectedItemBackColor;
-            t.BorderColor = this.mainList.SeparatorColor;
-            T_MenuItem hmm = new T_MenuItem();
+            T_ContextMenu menu = new T_ContextMenu();
+            menu.SelectionColor = this.mainList.SelectedItemBackColor;
+            menu.BorderColor = this.mainList.SeparatorColor;
+            T_MenuItem titleItem = new T_MenuItem();
             // A title entry with no click handler.
-            hmm.Text = this.lang_cptoct + ":";
-            t.MenuItems.Add(hmm);
+            titleItem.Text = this.lang_cptoct + ":";
+            menu.MenuItems.Add(titleItem);
             foreach (string cat in this.categories)
             {
                 // All programs cannot be a copy target, since it always lists every shortcut.
@@ -1049,10 +1049,10 @@ namespace TouchLaunch
                     T_MenuItem thisItem = new T_MenuItem();
                     thisItem.Text = cat;
                     thisItem.Click += new EventHandler(this.CopyToCategoryItem_Click);
-                    t.MenuItems.Add(thisItem);
+                    menu.MenuItems.Add(thisItem);
                 }
             }
-            t.Show(this, new Point(this.Width, this.mainList.LastMousePoint.Y));
+            menu.Show(this, new Point(this.Width, this.mainList.LastMousePoint.Y));
         }
 
         private void CopyToCategoryItem_Click(object sender, EventArgs e)
@@ -1119,10 +1119,10 @@ namespace TouchLaunch
             }
             else
             {
-                StreamWriter willi = new StreamWriter(settingsPath +"folderview.cfg", false);
-                willi.WriteLine(execpath + @"\TouchLaunch.exe");
-                willi.Flush();
-                willi.Close();
+                StreamWriter cfgWriter = new StreamWriter(settingsPath +"folderview.cfg", false);
+                cfgWriter.WriteLine(execpath + @"\TouchLaunch.exe");
+                cfgWriter.Flush();
+                cfgWriter.Close();
                 // Attributes on existing targets are cleared so the overwriting CopyTo can replace
                 // them.
                 if (FolderViewInWindows.Exists) { FolderViewInWindows.Attributes = FolderViewInWindows.Attributes & ~(FileAttributes.ReadOnly | FileAttributes.Hidden); }
@@ -1143,13 +1143,13 @@ namespace TouchLaunch
         private void menuOptions_Click(object sender, System.EventArgs e)
         {
             FileInfo FolderViewCfgInWindows = new FileInfo("\\Windows\\folderview.cfg");
-            AppSettings temp = new AppSettings();
-            temp.ReadFromFile(execpath + @"\settings.cfg");
+            AppSettings settings = new AppSettings();
+            settings.ReadFromFile(execpath + @"\settings.cfg");
             // Syncs the ReplaceFolderView option with whether the cfg exists in \Windows, so the
             // dialog shows the current state.
-            if (FolderViewCfgInWindows.Exists) { temp.SetBoolean("ReplaceFolderView", true); } else { temp.SetBoolean("ReplaceFolderView", false); }
-            temp.WriteToFile(execpath + @"\settings.cfg", false);
-            temp.Dispose();
+            if (FolderViewCfgInWindows.Exists) { settings.SetBoolean("ReplaceFolderView", true); } else { settings.SetBoolean("ReplaceFolderView", false); }
+            settings.WriteToFile(execpath + @"\settings.cfg", false);
+            settings.Dispose();
             SlaveDialog settingsForm = new SlaveDialog(this);
             OptionList settingsOptionlist = new OptionList(settingsForm, @"\settings.cfg");
             settingsOptionlist.Size = settingsForm.ClientSize;
@@ -1229,24 +1229,24 @@ namespace TouchLaunch
             DirectoryInfo workingDirectory = new DirectoryInfo(execpath + @"\help");
             FileInfo[] allFiles = workingDirectory.GetFiles();
 
-            T_ContextMenu mainMenu = new T_ContextMenu();
+            T_ContextMenu helpMenu = new T_ContextMenu();
 
             foreach (FileInfo file in allFiles)
             {
                 T_MenuItem newItem = new T_MenuItem();
                 newItem.Text = file.Name;
                 newItem.Click += new System.EventHandler(menuHelpItem_Click);
-                mainMenu.MenuItems.Add(newItem);
+                helpMenu.MenuItems.Add(newItem);
             }
-            mainMenu.ShowMiddle(this);
+            helpMenu.ShowMiddle(this);
 
         }
         private void menuHelpItem_Click(object sender, System.EventArgs e)
         {
             // The help file is opened through its shell association, with no arguments.
-            string filetest = execpath + @"\help\" + (((T_MenuItem)sender).Text);
+            string helpFile = execpath + @"\help\" + (((T_MenuItem)sender).Text);
             Process textViewer = new Process();
-            textViewer.StartInfo = new ProcessStartInfo("xdg-open", "\"" + filetest + "\"");
+            textViewer.StartInfo = new ProcessStartInfo("xdg-open", "\"" + helpFile + "\"");
             textViewer.Start();
 
         }
@@ -1261,19 +1261,19 @@ namespace TouchLaunch
 
         private void menuItemCategories_Click(object sender, System.EventArgs e)
         {
-            T_ContextMenu mainMenu = new T_ContextMenu();
-            mainMenu.SelectionColor = this.mainMenu.SelectionColor;
+            T_ContextMenu categoryMenu = new T_ContextMenu();
+            categoryMenu.SelectionColor = this.mainMenu.SelectionColor;
 
             foreach (string cat in categories)
             {
                 T_MenuItem newItem = new T_MenuItem();
                 newItem.Text = cat;
                 newItem.Click += new System.EventHandler(menuCategory_Click);
-                mainMenu.MenuItems.Add(newItem);
+                categoryMenu.MenuItems.Add(newItem);
             }
             // Relies on the menu items being added in the same order as categories.
-            mainMenu.MenuItems[currentCategory].Checked = true;
-            mainMenu.ShowMiddle(this);
+            categoryMenu.MenuItems[currentCategory].Checked = true;
+            categoryMenu.ShowMiddle(this);
         }
         private void MainMenu_Clicked(object sender, System.EventArgs e)
         {

@@ -27,7 +27,7 @@ namespace abcGrid
         // collection of grids for one abcGrid
         private List<List <gridItem>> grids;
         // bounds of the cell currently being laid out
-        private Rectangle reta;
+        private Rectangle cellBounds;
         // grid width and height
         private int x_step, y_step;
         // lines drawn around the grids with this color
@@ -123,14 +123,14 @@ namespace abcGrid
         /// </summary>
         public void Reset()
         {
-            int lClice = 0;
+            int side = 0;
             // The current location becomes the shown position, so call Reset while the control
             // sits where it should appear. Calling it again while the control is hidden takes the
             // hidden spot as the origin.
             origLoc = new Point(Location.X, Location.Y);
             // indicator of show/hide direction, depends of hiding style
-            if (HidingStyle == abcGrid.hideType.toRight) lClice = 1;
-            else lClice = -1;
+            if (HidingStyle == abcGrid.hideType.toRight) side = 1;
+            else side = -1;
             // calculate widths and hights of the grid
             x_step = Width / columns;
             // column width pixels
@@ -139,13 +139,13 @@ namespace abcGrid
             // store the animation speed for future use
             aniSpeed_ = Width / columns;
             // initialize the location of this grid collection so that it is invisible
-            Location = new Point(origLoc.X + lClice * Width, origLoc.Y);
+            Location = new Point(origLoc.X + side * Width, origLoc.Y);
             hidden = true;
             grids.Clear();
             
             // set the size, this is the size of each subrid
-            reta = new Rectangle(0, 0, x_step, y_step);
-            int lnlett = 0; //  letter index
+            cellBounds = new Rectangle(0, 0, x_step, y_step);
+            int letterIndex = 0;
             // make columns
             for (int col = 0; col < columns; col++)
             {
@@ -161,24 +161,24 @@ namespace abcGrid
                     for (int i = 0; i < columns; i++)
                     {
                         // if letters are still left
-                        if (lnlett < alphabets.Length)
+                        if (letterIndex < alphabets.Length)
                         {
-                            gridItem grI = new gridItem(this, reta, alphabets[lnlett]);
-                            grids[i].Add(grI);
-                            lnlett++;
+                            gridItem cell = new gridItem(this, cellBounds, alphabets[letterIndex]);
+                            grids[i].Add(cell);
+                            letterIndex++;
                         }
                         else
                         {
                             // Cells beyond the 26 letters hold a space. OnMouseUp treats a space
                             // as a cancel.
-                            gridItem grI = new gridItem(this, reta, ' ');
-                            grids[i].Add(grI);
+                            gridItem cell = new gridItem(this, cellBounds, ' ');
+                            grids[i].Add(cell);
                         }
 
-                        reta.Offset(x_step, 0);
+                        cellBounds.Offset(x_step, 0);
                     }
                     // Returns to the left edge and moves down one row.
-                    reta.Offset(-columns * x_step, y_step);
+                    cellBounds.Offset(-columns * x_step, y_step);
                 }
             }
             else
@@ -188,21 +188,21 @@ namespace abcGrid
                 {
                     for (int j = 0; j < rows; j++)
                     {
-                        if (lnlett < alphabets.Length)
+                        if (letterIndex < alphabets.Length)
                         {
                             // Fills column by column, so with 2x13 the letters A to M land in
                             // column 0 and N to Z in column 1.
-                            grids[i].Add(new gridItem(this, reta, alphabets[lnlett]));
-                            lnlett++;
+                            grids[i].Add(new gridItem(this, cellBounds, alphabets[letterIndex]));
+                            letterIndex++;
                         }
                         else
                         {
-                            grids[i].Add(new gridItem(this, reta, ' '));
+                            grids[i].Add(new gridItem(this, cellBounds, ' '));
                         }
-                        reta.Offset(0, y_step);
+                        cellBounds.Offset(0, y_step);
                     }
                     // Returns to the top and moves right one column.
-                    reta.Offset(x_step, -rows * y_step);
+                    cellBounds.Offset(x_step, -rows * y_step);
                 }
             }
             // The extra pixel keeps the bottom edge of the last row inside the control, since
@@ -254,14 +254,14 @@ namespace abcGrid
             if (m_backBuffer != null)
             {
                 // background of the parent
-                IControlBackground lPar = this.Parent as IControlBackground;
+                IControlBackground background = this.Parent as IControlBackground;
 
                 // Color this background; a parent without a background image gives none
-                if (lPar != null && lPar.BackgroundImage != null)
+                if (background != null && background.BackgroundImage != null)
                 {
                     // Copies the part of the parent's image that lies under this control, so the
                     // control looks see-through. It also follows the control while it slides.
-                    m_backBuffer.DrawImage(lPar.BackgroundImage, new Rectangle(0, 0, this.Width, this.Height), new Rectangle(this.Location.X, this.Location.Y, this.Width, this.Height), GraphicsUnit.Pixel);
+                    m_backBuffer.DrawImage(background.BackgroundImage, new Rectangle(0, 0, this.Width, this.Height), new Rectangle(this.Location.X, this.Location.Y, this.Width, this.Height), GraphicsUnit.Pixel);
 
                 }
                 else
@@ -281,7 +281,7 @@ namespace abcGrid
                 
                 using (Pen lp = new Pen(lineColor, borderWidth))
                 {
-                    m_backBuffer.DrawLine(lp, this.Width - 1, 0, this.Width - 1, reta.Height * rows - 1);
+                    m_backBuffer.DrawLine(lp, this.Width - 1, 0, this.Width - 1, cellBounds.Height * rows - 1);
                 }
                 // Draw the backbuffer screen map                
                 e.Graphics.DrawImage(m_backBufferBitmap, 0, 0);

@@ -149,11 +149,11 @@ namespace abcScroll
             if (m_backBuffer != null)
             {
                 // to enable transparency, we draw the parent also
-                IControlBackground lPar = this.Parent as TransparentObjects.IControlBackground;
+                IControlBackground background = this.Parent as TransparentObjects.IControlBackground;
                 // take the parent's background image, if the parent has one to give
-                if (lPar != null && lPar.BackgroundImage != null)
+                if (background != null && background.BackgroundImage != null)
                 {
-                    m_backBuffer.DrawImage(lPar.BackgroundImage, new Rectangle(0, 0, this.Width, this.Height), new Rectangle(this.Location.X, this.Location.Y, this.Width, this.Height), GraphicsUnit.Pixel);
+                    m_backBuffer.DrawImage(background.BackgroundImage, new Rectangle(0, 0, this.Width, this.Height), new Rectangle(this.Location.X, this.Location.Y, this.Width, this.Height), GraphicsUnit.Pixel);
                     
                 }
                 else
@@ -166,10 +166,10 @@ namespace abcScroll
                     // Each letter gets a band of Height/26 px, and any remainder is left blank at
                     // the bottom. For example, Height 260 gives 10 px, and letter i starts at
                     // TextOffset.Y + 10*i.
-                    int remCol = this.Height/this.alphabets.Length;
+                    int letterHeight = this.Height/this.alphabets.Length;
                     for (int i = 0; i < this.alphabets.Length; i++)
                     {
-                        m_backBuffer.DrawString(alphabets[i].ToString(), this.Font, fontBrush, new RectangleF((float)textOffset_.X, (float)(textOffset_.Y + i * remCol), this.Width, remCol));
+                        m_backBuffer.DrawString(alphabets[i].ToString(), this.Font, fontBrush, new RectangleF((float)textOffset_.X, (float)(textOffset_.Y + i * letterHeight), this.Width, letterHeight));
                     }
                 }
             }
