@@ -230,7 +230,7 @@ namespace AlphaPng
     /// </summary>
     public enum BlendOperation : byte
     {
-        AC_SRC_OVER = (byte)0x00
+        AC_SRC_OVER = 0x00
     }
 
     /// <summary>

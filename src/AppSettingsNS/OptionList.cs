@@ -128,8 +128,7 @@ namespace AppSettingsNS
 									// GetDirectoryName leaves no trailing separator, so the folder
 									// must start with one.
 									DirectoryInfo dir = new DirectoryInfo(@m_parent.execPath_ + elements[0]);
-									DirectoryInfo[] folders = null;
-									folders = dir.GetDirectories();
+									DirectoryInfo[] folders = dir.GetDirectories();
 									foreach(DirectoryInfo folder in folders)
 									{
 										string str = folder.Name;
@@ -154,8 +153,7 @@ namespace AppSettingsNS
 									    }
 									}																				
 									DirectoryInfo dir = new DirectoryInfo(@m_parent.execPath_ + elements[0]);
-									FileInfo[] files = null;
-									files = dir.GetFiles(elements[1]);
+									FileInfo[] files = dir.GetFiles(elements[1]);
 									foreach(FileInfo file in files)
 									{
 										string str = file.Name;
@@ -288,10 +286,6 @@ namespace AppSettingsNS
 				{
 					if(m_setting.Type=="separator")
 					{
-						StringFormat stringFormat1 = new StringFormat();
- 						stringFormat1.Alignment = StringAlignment.Center;
-  						stringFormat1.LineAlignment = StringAlignment.Center;
-
 						// Copies the matching slice of the darker background, so the separator
 						// band lines up with the backdrop.
 						g.DrawImage(m_parent.DarkerBackgroundImage, m_bounds.X, m_bounds.Y - Y_offset, new Rectangle(m_bounds.X, m_bounds.Y - Y_offset, m_bounds.Width, m_bounds.Height), GraphicsUnit.Pixel);
@@ -310,10 +304,6 @@ namespace AppSettingsNS
 					}
 					else if(m_setting.Type=="FoldedSeparator")
 					{
-						StringFormat stringFormat1 = new StringFormat();
- 						stringFormat1.Alignment = StringAlignment.Center;
-  						stringFormat1.LineAlignment = StringAlignment.Center;
-
                         if (m_parent.DarkerBackgroundImage!=null) {
 						    g.DrawImage(m_parent.DarkerBackgroundImage, m_bounds.X, m_bounds.Y - Y_offset, new Rectangle(m_bounds.X, m_bounds.Y - Y_offset, m_bounds.Width, m_bounds.Height), GraphicsUnit.Pixel);
                         }

@@ -198,9 +198,6 @@ namespace AppSettingsNS
             }
             using (sw)
             {
-                int linecounter = 0;
-                Exception exception = new Exception("Error writing " + fileName + " at line " + linecounter.ToString() + ".");
-
                 // make sure the settings contain updatd values, as defined in the XXXs_ List
                 foreach (Setting i_set in settings_)
                 {
@@ -281,9 +278,6 @@ namespace AppSettingsNS
             {
                 throw (new Exception("Error writing file: " + fileName));
             }
-            int linecounter = 0;
-            Exception exception = new Exception("Error writing " + fileName + " at line " + linecounter.ToString() + ".");
-
             foreach (Setting i_set in settings_)
                 sw.WriteLine(i_set.WholeLine);
             sw.Flush();
@@ -395,8 +389,7 @@ namespace AppSettingsNS
                     break;
                 string tocopy = sourcestring.Substring(0, sourcestring.IndexOf(separator));
                 finalarray.Add(tocopy);
-                string newSource = sourcestring.Substring(sourcestring.IndexOf(separator) + 1);
-                sourcestring = newSource;
+                sourcestring = sourcestring.Substring(sourcestring.IndexOf(separator) + 1);
             }
             if (sourcestring.Length != 0)
                 finalarray.Add(sourcestring);

@@ -94,9 +94,8 @@ namespace BitmapTools
                 {
                     foreach (KeyValuePair<string, Bitmap> entry in this)
                     {
-                        byte[] intbuffer = new byte[4];
                         byte[] tmp = (new UTF8Encoding(true)).GetBytes(entry.Key);
-                        intbuffer = BitConverter.GetBytes(tmp.Length);
+                        byte[] intbuffer = BitConverter.GetBytes(tmp.Length);
                         f.Write(intbuffer, 0, 4);
                         f.Write(tmp, 0, tmp.Length);
                         MemoryStream ms = new MemoryStream();
@@ -104,8 +103,7 @@ namespace BitmapTools
                         // pixel count of every cached image.
                         entry.Value.Save(ms, ImageFormat.Bmp);
                         byte[] data = ms.ToArray();
-                        byte[] longbuffer = new byte[4];
-                        longbuffer = BitConverter.GetBytes(data.Length);
+                        byte[] longbuffer = BitConverter.GetBytes(data.Length);
                         f.Write(longbuffer, 0, 4);
                         f.Write(data, 0, data.Length);
                         ms.Close();

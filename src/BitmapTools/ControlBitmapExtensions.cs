@@ -59,9 +59,9 @@ namespace BitmapTools
 
             foreach (Color c in col)
             {
-                rgb[0] += (int)c.R;
-                rgb[1] += (int)c.G;
-                rgb[2] += (int)c.B;
+                rgb[0] += c.R;
+                rgb[1] += c.G;
+                rgb[2] += c.B;
             }
             // Integer division truncates; the alpha of the samples is ignored and the result is
             // opaque.

@@ -197,18 +197,18 @@ namespace Icontools
 
 
 			// PREPARE HEADER
-			binWriter.Write((UInt32)bi.biSize);
-			binWriter.Write((Int32)bi.biWidth);
+			binWriter.Write(bi.biSize);
+			binWriter.Write(bi.biWidth);
 			// The icon header height covers the colour image plus the mask stacked below it, so it
 			// is twice the real height.
-			binWriter.Write((Int32)(bi.biHeight * 2));
-			binWriter.Write((UInt32)bi.biPlanesAndBitcount);
-			binWriter.Write((UInt32)bi.biCompression);
-			binWriter.Write((UInt32)bi.biSizeImage);
-			binWriter.Write((Int32)bi.biXPelsPerMeter);
-			binWriter.Write((Int32)bi.biYPelsPerMeter);
-			binWriter.Write((UInt32)(nColors));	//Colors Used
-			binWriter.Write((int)0);                    //impColors
+			binWriter.Write(bi.biHeight * 2);
+			binWriter.Write(bi.biPlanesAndBitcount);
+			binWriter.Write(bi.biCompression);
+			binWriter.Write(bi.biSizeImage);
+			binWriter.Write(bi.biXPelsPerMeter);
+			binWriter.Write(bi.biYPelsPerMeter);
+			binWriter.Write(nColors);	//Colors Used
+			binWriter.Write(0);                    //impColors
 
 			// PREPARING PALETTE - for low res devices
 			for (int i = 0; i < nColors; i++)
@@ -256,8 +256,7 @@ namespace Icontools
 
 
 
-			var str = ms.ToArray();
-			return str;
+			return ms.ToArray();
 		}
 
 		public static Icon GetIconFromShortcut(string filename)

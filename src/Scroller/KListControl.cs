@@ -227,8 +227,6 @@ namespace Scroller
                 }
                 set
                 {
-                    if (value == null)
-                        m_iconAlpha = null;
                     m_iconAlpha = value;
                 }
             }          

@@ -507,12 +507,10 @@ namespace Skins
         /// <returns></returns>
         public Point GetRelativePoint(string key, Point bounds)
         {
-            Point result, tmp;
-            tmp = points_[key];
+            Point point = points_[key];
             // Both coordinates are percentages of bounds: (50,10) with bounds (800,480) gives
             // (400,48).
-            result = new Point((int)((tmp.X / 100f) * bounds.X), (int)((points_[key].Y / 100f) * bounds.Y));
-            return result;
+            return new Point((int)((point.X / 100f) * bounds.X), (int)((point.Y / 100f) * bounds.Y));
         }
 
         /// <summary>
@@ -551,8 +549,7 @@ namespace Skins
                     break;
                 String token = sourcestring.Substring(0, sourcestring.IndexOf(separator));
                 tokenlist.Add(token);
-                String tmp = sourcestring.Substring(sourcestring.IndexOf(separator) + 1);
-                sourcestring = tmp;
+                sourcestring = sourcestring.Substring(sourcestring.IndexOf(separator) + 1);
             }
             //Lastelement
             if (sourcestring.Length != 0)

@@ -117,7 +117,7 @@ namespace T_ContextMenuNS
                             }
 
                             using (SolidBrush brush = new SolidBrush(m_parent.ForeColor))
-                                e.Graphics.DrawString(MenuItem.Text, m_parent.Font, brush, (RectangleF)rect, sformat);
+                                e.Graphics.DrawString(MenuItem.Text, m_parent.Font, brush, rect, sformat);
                         }
                     }
                 }
@@ -161,7 +161,7 @@ namespace T_ContextMenuNS
                             }
 
                             using (SolidBrush brush = new SolidBrush(m_parent.ForeColor))
-                                e.Graphics.DrawString(MenuItem.Text, m_parent.Font, brush, (RectangleF)rect, sformat);
+                                e.Graphics.DrawString(MenuItem.Text, m_parent.Font, brush, rect, sformat);
                         }
 
                         // Down arrow
@@ -251,9 +251,8 @@ namespace T_ContextMenuNS
             this.m_parent = parent;
 
             Point resLoc = this.Location;
-            Point clicked = this.Location;
 
-            if (clicked.Y + this.Height > parent.ClientSize.Height)
+            if (this.Location.Y + this.Height > parent.ClientSize.Height)
             {
                 resLoc.Y = parent.ClientSize.Height - this.Height;
             }

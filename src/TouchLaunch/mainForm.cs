@@ -287,8 +287,8 @@ namespace TouchLaunch
             // The last character of AcbGridWidth is dropped before parsing, e.g. "80%" gives 80.
             // The grid becomes 80% of the form's current width, e.g. 240 * 0.8 = 192. In the
             // constructor this runs before skinSetup sets the width to the screen width.
-            int gridWidthPercent = Int32.Parse(readSettings.GetString("AcbGridWidth").Substring(0, readSettings.GetString("AcbGridWidth").Length - 0001));
-            this.abcGridIndexer.Width = (int)((float)(this.Width * (gridWidthPercent / 100f)));
+            int gridWidthPercent = Int32.Parse(readSettings.GetString("AcbGridWidth").Substring(0, readSettings.GetString("AcbGridWidth").Length - 1));
+            this.abcGridIndexer.Width = (int)(this.Width * (gridWidthPercent / 100f));
             overrideLetterBarDefault = readSettings.GetBoolean("OverrideLetterBarLocation");
             // The stored location is a side name such as "Left" or "Right", prefixed with "Top" to
             // form a ContentAlignment name. Enum.Parse ignores case here and throws
@@ -544,7 +544,7 @@ namespace TouchLaunch
                     MessageBox.Show("Couldn't use todays' background!");
                 }
             }
-            this.overlayIndexShow.BordersWidth = 0x1;
+            this.overlayIndexShow.BordersWidth = 1;
             this.Update();
             this.abcIndexer.resetAni();
             this.abcIndexer.Update();
@@ -572,8 +572,7 @@ namespace TouchLaunch
             shortcutlists = new SortedList<string, List<string>>();
 
             DirectoryInfo workingDirectory = new DirectoryInfo(categoriesPath);
-            FileInfo[] allFiles = null;
-            allFiles = workingDirectory.GetFiles();
+            FileInfo[] allFiles = workingDirectory.GetFiles();
             categories.Add(lang_allProg);
             if (this.showTasks) { categories.Add("TaskList"); }
             foreach (FileInfo myFile in allFiles)
@@ -762,10 +761,7 @@ namespace TouchLaunch
                             {
                                 if (myCache.ContainsKey(shortcut.GetFullName()))
                                 {
-                                    if (myCache.ContainsKey(shortcut.GetFullName()))
-                                    { 
-                                        newIcon = new Bitmap(myCache[shortcut.GetFullName()]);
-                                    }
+                                    newIcon = new Bitmap(myCache[shortcut.GetFullName()]);
                                 }
                             }
                         }

@@ -213,14 +213,11 @@ namespace TransparentObjects
                 using (Graphics g = Graphics.FromImage(off_screen))
                 {
 
-                    using (SolidBrush p = new SolidBrush(this.Parent.BackColor))
-                    {
-                        // When Transparent is set, the label takes the parent's BackColor before
-                        // clearing.
-                        if (transparent)
-                            BackColor = Parent.BackColor;
-                        g.Clear(BackColor);
-                    }
+                    // When Transparent is set, the label takes the parent's BackColor before
+                    // clearing.
+                    if (transparent)
+                        BackColor = Parent.BackColor;
+                    g.Clear(BackColor);
                     using (SolidBrush forecolorbrush = new SolidBrush(this.ForeColor))
                     {
                         if (bordersWidth != 0)

@@ -96,7 +96,6 @@ namespace abcGrid
             this.Font = new System.Drawing.Font("Tahoma", 6F, System.Drawing.FontStyle.Bold);
             this.AutoScaleDimensions = new System.Drawing.SizeF(96F, 96F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
-            this.ForeColor = new System.Drawing.Color();
             this.ForeColor = System.Drawing.Color.Black;
             this.Name = "abcGrid";
             this.Size = new System.Drawing.Size(16, 260);

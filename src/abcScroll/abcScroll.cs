@@ -169,7 +169,7 @@ namespace abcScroll
                     int letterHeight = this.Height/this.alphabets.Length;
                     for (int i = 0; i < this.alphabets.Length; i++)
                     {
-                        m_backBuffer.DrawString(alphabets[i].ToString(), this.Font, fontBrush, new RectangleF((float)textOffset_.X, (float)(textOffset_.Y + i * letterHeight), this.Width, letterHeight));
+                        m_backBuffer.DrawString(alphabets[i].ToString(), this.Font, fontBrush, new RectangleF(textOffset_.X, textOffset_.Y + i * letterHeight, this.Width, letterHeight));
                     }
                 }
             }
