@@ -94,10 +94,10 @@ namespace BitmapTools
                 {
                     foreach (KeyValuePair<string, Bitmap> entry in this)
                     {
-                        byte[] tmp = (new UTF8Encoding(true)).GetBytes(entry.Key);
-                        byte[] intbuffer = BitConverter.GetBytes(tmp.Length);
+                        byte[] bitname = (new UTF8Encoding(true)).GetBytes(entry.Key);
+                        byte[] intbuffer = BitConverter.GetBytes(bitname.Length);
                         f.Write(intbuffer, 0, 4);
-                        f.Write(tmp, 0, tmp.Length);
+                        f.Write(bitname, 0, bitname.Length);
                         MemoryStream ms = new MemoryStream();
                         // Each bitmap is stored uncompressed as BMP, so the file grows with the
                         // pixel count of every cached image.

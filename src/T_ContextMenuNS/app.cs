@@ -221,9 +221,9 @@ namespace T_ContextMenuNS
                     max = dummy.MeasureString(MenuItems[0].Text, m_parent.Font);
                     foreach (MenuItem MenuItem in MenuItems)
                     {
-                        SizeF tmp = dummy.MeasureString(MenuItem.Text, m_parent.Font);
-                        if (tmp.Width > max.Width)
-                            max = tmp;
+                        SizeF size = dummy.MeasureString(MenuItem.Text, m_parent.Font);
+                        if (size.Width > max.Width)
+                            max = size;
                     }
                 }
                 // For example, text of 60x14 on a parent 240 wide gives rows of 100x28. The height

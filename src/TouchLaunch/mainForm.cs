@@ -415,10 +415,10 @@ namespace TouchLaunch
             if (overrideLetterBarDefault) { letterBarAlign = this.overridedLetterBarLoc; }
             if (useWidthHeight)
             {
-                Point alphPoint = skin.GetRelativePoint("LetterBarTextLocationL", resolution);
-                if (letterBarAlign == ContentAlignment.TopRight) { alphPoint = skin.GetRelativePoint("LetterBarTextLocationR", resolution); }
+                Point letterBarTextOffset = skin.GetRelativePoint("LetterBarTextLocationL", resolution);
+                if (letterBarAlign == ContentAlignment.TopRight) { letterBarTextOffset = skin.GetRelativePoint("LetterBarTextLocationR", resolution); }
 
-                this.abcIndexer.TextOffset = alphPoint;
+                this.abcIndexer.TextOffset = letterBarTextOffset;
                 this.abcIndexer.Width = skin.GetRelativeInt("LetterBarWidth", resolution.X);
                 this.overlayIndexShow.Location = skin.GetRelativePoint("LetterHeaderLocation", resolution);
                 // The skin gives the header's centre point, so the location is shifted by half the
